@@ -521,7 +521,7 @@ public class GameData
         return name;
     }
 
-    public void FlushBagInfo(Transform tr, int page, bool shaked)
+    public void FlushBagInfo(Transform tr, int page, bool shaked = false)
     {
         var gd = GameData.Instance();
         Transform bottom = tr.Find("底");
@@ -889,8 +889,7 @@ public class GameData
         if (add == 0)
             return;
         GameData.Instance().Gold += add;
-        var sm = AppFacade.me.GetManager<SoundManager>("SoundManager");
-        sm.Play("Sfx/UI/金币钻石增加减少");
+        SoundManager.Play("Sfx/UI/金币钻石增加减少");
         EventKit.Broadcast<int>("Gold_Add", add);
     }
 
@@ -899,8 +898,7 @@ public class GameData
         if (add == 0)
             return;
         GameData.Instance().Gem += add;
-        var sm = AppFacade.me.GetManager<SoundManager>("SoundManager");
-        sm.Play("Sfx/UI/金币钻石增加减少");
+        SoundManager.Play("Sfx/UI/金币钻石增加减少");
         EventKit.Broadcast<int>("Gem_Add", add);
     }
 

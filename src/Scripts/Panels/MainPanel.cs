@@ -74,6 +74,10 @@ public class MainPanel : UIBehaviour
         bird02 = birdTr02.GetComponent<Animator>();
         bird03 = birdTr03.GetComponent<Animator>();
 
+        AddClick(transform.Find("bg/duanzaofang").gameObject, go => EventKit.Broadcast("DuanZaoFang_Click", go));
+        AddClick(transform.Find("bg/shop").gameObject, go => EventKit.Broadcast("Shop_Click", go));
+        AddClick(transform.Find("bg/fuben").gameObject, go => EventKit.Broadcast("FuBen_Click", go));
+
         adsTr = transform.Find("bottom/adsbtn");
         AddClick(adsTr.gameObject, OnShowAds);
     }

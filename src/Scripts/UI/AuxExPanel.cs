@@ -1263,7 +1263,7 @@ public class AuxExPanel : UIBehaviour
 
         if (sendFlag)
         {
-            EventKit.Broadcast("Success_Strong_One_Equipment", id);
+            EventKit.Broadcast("Success_Strong_One_Equipment", id, num);
         }
     }
 

@@ -652,13 +652,13 @@ public class CharacterPanel : UIBehaviour
 
 		midTr.Find("生命/生命值/差值").gameObject.SetActive(false);
 
-		midTr.Find("生命/tiao").GetComponent<Image>().fillAmount = (float)gd.Data.CurLife / gd.Data.Life;
+		midTr.Find("生命/tiao").GetComponent<Image>().fillAmount = (float)(gd.Data.CurLife / gd.Data.Life);
 
 		midTr.Find("魔法/魔法值").GetComponent<Text>().text = ((int)gd.Data.Mana).ToString();
 
 		midTr.Find("魔法/魔法值/差值").gameObject.SetActive(false);
 
-		midTr.Find("魔法/tiao").GetComponent<Image>().fillAmount = (float)gd.Data.CurMana / gd.Data.Mana;
+		midTr.Find("魔法/tiao").GetComponent<Image>().fillAmount = (float)(gd.Data.CurMana / gd.Data.Mana);
 
 
 		Transform botTr = rightTr.Find("属性下");

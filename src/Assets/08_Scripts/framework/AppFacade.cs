@@ -1,0 +1,43 @@
+// The start: creates the managers, loads the tables and the save, opens the logon panel, then the main screen.
+using System.Collections.Generic;
+using UnityEngine;
+using torveNia;
+
+public class AppFacade : MonoBehaviour
+{
+    public static AppFacade me;
+
+    readonly Dictionary<string, Component> managers = new Dictionary<string, Component>();
+
+    void Awake()
+    {
+        me = this;
+        managers.Add("SoundManager", gameObject.AddComponent<SoundManager>());
+    }
+
+    void Start()
+    {
+        Parser.Init();
+        GameData.Load();
+        EventKit.Subscribe("Start_Play_Game", OnStartPlayGame);
+        Panels.CreatePanel("Logon");
+    }
+
+    void OnDestroy()
+    {
+        EventKit.Unsubscribe("Start_Play_Game", OnStartPlayGame);
+    }
+
+    public T GetManager<T>(string name) where T : Component
+    {
+        Component manager;
+        managers.TryGetValue(name, out manager);
+        return manager as T;
+    }
+
+    void OnStartPlayGame()
+    {
+        Panels.CreatePanel("Main");
+        Panels.CreatePanel("AuxEx", null, ViewType.ViewPop);
+    }
+}

@@ -1,0 +1,13 @@
+// The framework's logger.
+using UnityEngine;
+
+namespace torveNia
+{
+    public static class Debugger
+    {
+        public static void LogError(string message)
+        {
+            Debug.LogError(message);
+        }
+    }
+}

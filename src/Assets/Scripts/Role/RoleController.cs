@@ -1,0 +1,241 @@
+using System.Collections;
+using System.Collections.Generic;
+using Spine.Unity;
+using Sydavo.Game;
+using torveNia;
+using UnityEngine;
+
+namespace Sydavo.Role
+{
+    public class RoleController : BaseObject
+    {
+        const float StepTime = 0.25f;
+
+        public int RoleID;
+        public LevelGenerator Level;
+        public RoleBattle roleBattle;
+        public SkeletonAnimation sa;
+        public bool m_attacking = false;
+        // equipped item per part ("weapon", "head", "shield"): the renderer is a stand-in
+        public readonly Dictionary<string, int> Equipped = new Dictionary<string, int>();
+
+        bool dead = false;
+        bool walking = false;
+        int moveDir = 0;
+
+        // the prefab set it; here: the hero has no id, bosses are the Boss table's keys (90001-90005)
+        public RoleType roleType
+        {
+            get { return RoleID == 0 ? RoleType.Hero : (RoleID > 90000 ? RoleType.Boss : RoleType.Monster); }
+        }
+
+        void Start()
+        {
+            sa = transform.Find("m").GetComponent<SkeletonAnimation>();
+            roleBattle = GetComponent<RoleBattle>();
+            if (roleType == RoleType.Hero)
+            {
+                EventKit.Subscribe<int>("move", OnMove);
+                EventKit.Subscribe<int>("change weapon", OnChangeWeapon);
+                EventKit.Subscribe<int>("change head", OnChangeHead);
+                EventKit.Subscribe<int>("change shield", OnChangeShield);
+                EventKit.Subscribe("Hero_Revive", OnRevive);
+                EventKit.Subscribe("Hero_Escape", OnEscape);
+            }
+            SetIdle("idle_1");
+        }
+
+        void OnDestroy()
+        {
+            if (roleType == RoleType.Hero)
+            {
+                EventKit.Unsubscribe<int>("move", OnMove);
+                EventKit.Unsubscribe<int>("change weapon", OnChangeWeapon);
+                EventKit.Unsubscribe<int>("change head", OnChangeHead);
+                EventKit.Unsubscribe<int>("change shield", OnChangeShield);
+                EventKit.Unsubscribe("Hero_Revive", OnRevive);
+                EventKit.Unsubscribe("Hero_Escape", OnEscape);
+            }
+        }
+
+        public override int Init(int r, int c)
+        {
+            int id = base.Init(r, c);
+            RefreshOrder(0);
+            return id;
+        }
+
+        // the hero steps onto this monster or boss: the fight starts
+        public override bool OnTrigger(RoleController _rc)
+        {
+            if (dead)
+            {
+                return false;
+            }
+            _rc.m_attacking = true;
+            m_attacking = true;
+            _rc.Face(transform.localPosition.x - _rc.transform.localPosition.x);
+            Face(_rc.transform.localPosition.x - transform.localPosition.x);
+            _rc.roleBattle.StartBattle(this);
+            roleBattle.StartBattle(_rc);
+            EventKit.Broadcast("Begin_Fighting", this);
+            return false;
+        }
+
+        public void PlayAttack(string name)
+        {
+            RoleBattle rb = roleBattle;
+            if (!string.IsNullOrEmpty(rb.attackSoundName))
+            {
+                SoundManager.Play("Sfx/Battle/" + rb.attackSoundName);
+            }
+            sa.state.SetAnimation(0, name, false).Complete += (state, trackIndex, loopCount) =>
+            {
+                RoleController t = rb.target;
+                if (!dead && t != null && !t.IsDead() && t.roleBattle.target == this)
+                {
+                    t.roleBattle.OnRoleHited();
+                }
+                rb.OnEndAttack();
+                if (!dead)
+                {
+                    SetIdle("idle_1");
+                }
+            };
+        }
+
+        public void SetIdle(string name)
+        {
+            sa.state.SetAnimation(0, name, true);
+        }
+
+        public bool IsDead()
+        {
+            return dead;
+        }
+
+        public void Die()
+        {
+            if (dead)
+            {
+                return;
+            }
+            dead = true;
+            if (roleType == RoleType.Hero)
+            {
+                EndFight();
+                EventKit.Broadcast("Hero_Die");
+                return;
+            }
+            RoleController hero = roleBattle.target;
+            EventKit.Broadcast("Battle_End", roleBattle, 0, sa.skeleton.FlipX ? 1 : 0);
+            EventKit.Broadcast(roleType == RoleType.Boss ? "Kill_One_Boss" : "Kill_One_Monster", RoleID);
+            if (hero != null)
+            {
+                hero.roleBattle.StopBattle();
+            }
+            Delete();
+        }
+
+        public bool IsRoleWalking()
+        {
+            return walking;
+        }
+
+        public void OnClick()
+        {
+            EventKit.Broadcast("View_Monster_Info", RoleID.ToString());
+        }
+
+        public void RefreshOrder(int add)
+        {
+            int row = roleType == RoleType.Hero && Level != null ? Level.Pos.row : X;
+            transform.Find("m").GetComponent<Renderer>().sortingOrder = row * 10 + 100 + add;
+        }
+
+        void Face(float dx)
+        {
+            if (dx != 0)
+            {
+                sa.skeleton.FlipX = dx < 0;
+            }
+        }
+
+        // the hero leaves its fight without a winner: the enemy's battle ends with flag 1
+        void EndFight()
+        {
+            m_attacking = false;
+            RoleController enemy = roleBattle.target;
+            if (enemy != null && !enemy.IsDead())
+            {
+                enemy.roleBattle.StopBattle();
+                EventKit.Broadcast("Battle_End", enemy.roleBattle, 1, enemy.sa.skeleton.FlipX ? 1 : 0);
+            }
+        }
+
+        void OnEscape()
+        {
+            EndFight();
+            roleBattle.StopBattle();
+        }
+
+        void OnRevive()
+        {
+            dead = false;
+            RoleData rd = GameData.Instance().Data;
+            rd.ChangeLife(rd.Life);
+            rd.ChangeMana(rd.Mana);
+            SetIdle("idle_1");
+        }
+
+        void OnMove(int dir)
+        {
+            moveDir = dir;
+            if (dir != 0 && !walking)
+            {
+                StartCoroutine(Walk());
+            }
+        }
+
+        // steps while the direction is held, until Level.Step refuses
+        IEnumerator Walk()
+        {
+            walking = true;
+            while (moveDir != 0 && !m_attacking && !dead && Level != null)
+            {
+                int dir = moveDir;
+                Face(dir == 1 ? 1 : (dir == 2 ? -1 : 0));
+                if (!Level.Step(dir))
+                {
+                    break;
+                }
+                Vector3 from = transform.localPosition;
+                Vector3 to = new Vector3(0.5f + Level.Pos.column, -0.5f - Level.Pos.row, 0);
+                float t = 0;
+                while (t < StepTime)
+                {
+                    yield return null;
+                    t += Time.deltaTime;
+                    float k = t < StepTime ? t / StepTime : 1f;
+                    transform.localPosition = new Vector3(from.x + (to.x - from.x) * k, from.y + (to.y - from.y) * k, 0);
+                }
+            }
+            walking = false;
+        }
+
+        void OnChangeWeapon(int id)
+        {
+            Equipped["weapon"] = id;
+        }
+
+        void OnChangeHead(int id)
+        {
+            Equipped["head"] = id;
+        }
+
+        void OnChangeShield(int id)
+        {
+            Equipped["shield"] = id;
+        }
+    }
+}

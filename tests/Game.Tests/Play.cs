@@ -17,6 +17,7 @@ public class Play : IDisposable
         Directory.CreateDirectory(SaveDir);
         Environment.SetEnvironmentVariable("GAME_DATA_PATH", SaveDir);
         Engine.Reset();
+        EventKit.Clear();
         Program.Start();
         Frames(0.1f);
     }

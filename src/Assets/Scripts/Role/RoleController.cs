@@ -1,3 +1,4 @@
+// A role on the dungeon map (the hero, a monster or a boss): its steps, its fight's animations, its death.
 using System.Collections;
 using System.Collections.Generic;
 using Spine.Unity;
@@ -82,6 +83,7 @@ namespace Sydavo.Role
             return false;
         }
 
+        // plays the attack; when it completes, the attacked side takes the hit (while the fight goes on)
         public void PlayAttack(string name)
         {
             RoleBattle rb = roleBattle;
@@ -91,10 +93,9 @@ namespace Sydavo.Role
             }
             sa.state.SetAnimation(0, name, false).Complete += (state, trackIndex, loopCount) =>
             {
-                RoleController t = rb.target;
-                if (!dead && t != null && !t.IsDead() && t.roleBattle.target == this)
+                if (rb.isStartBattle && rb.target != null)
                 {
-                    t.roleBattle.OnRoleHited();
+                    rb.target.roleBattle.OnRoleHited();
                 }
                 rb.OnEndAttack();
                 if (!dead)
@@ -114,6 +115,7 @@ namespace Sydavo.Role
             return dead;
         }
 
+        // called by RoleBattle.OnDie, in the middle of the fatal hit: both sides keep their targets
         public void Die()
         {
             if (dead)
@@ -121,19 +123,24 @@ namespace Sydavo.Role
                 return;
             }
             dead = true;
+            RoleController other = roleBattle.target;
+            if (other != null)
+            {
+                other.m_attacking = false;
+                other.roleBattle.isStartBattle = false;
+            }
+            m_attacking = false;
             if (roleType == RoleType.Hero)
             {
-                EndFight();
+                if (other != null && !other.IsDead())
+                {
+                    EventKit.Broadcast("Battle_End", other.roleBattle, 1, other.sa.skeleton.FlipX ? 1 : 0);
+                }
                 EventKit.Broadcast("Hero_Die");
                 return;
             }
-            RoleController hero = roleBattle.target;
             EventKit.Broadcast("Battle_End", roleBattle, 0, sa.skeleton.FlipX ? 1 : 0);
             EventKit.Broadcast(roleType == RoleType.Boss ? "Kill_One_Boss" : "Kill_One_Monster", RoleID);
-            if (hero != null)
-            {
-                hero.roleBattle.StopBattle();
-            }
             Delete();
         }
 
@@ -161,22 +168,16 @@ namespace Sydavo.Role
             }
         }
 
-        // the hero leaves its fight without a winner: the enemy's battle ends with flag 1
-        void EndFight()
+        // the escape scroll: the fight ends without a winner (Battle_End with flag 1 resets the enemy)
+        void OnEscape()
         {
-            m_attacking = false;
             RoleController enemy = roleBattle.target;
-            if (enemy != null && !enemy.IsDead())
+            roleBattle.StopBattle();
+            if (enemy != null)
             {
                 enemy.roleBattle.StopBattle();
                 EventKit.Broadcast("Battle_End", enemy.roleBattle, 1, enemy.sa.skeleton.FlipX ? 1 : 0);
             }
-        }
-
-        void OnEscape()
-        {
-            EndFight();
-            roleBattle.StopBattle();
         }
 
         void OnRevive()

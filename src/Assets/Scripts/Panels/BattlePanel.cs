@@ -1515,7 +1515,7 @@ public class BattlePanel : UIBehaviour
                     {
                         List<List<int>> elitemon = ds.elitemon;
                         // equipment              
-                        List<int> num = elitemon[1];
+                        List<int> num = new List<int>(elitemon[1]);
                         num[2] -= (int)roleData.Luck;
                         if (gameData.treasurePotion)
                         {
@@ -1694,7 +1694,7 @@ public class BattlePanel : UIBehaviour
                     // boss drop          
                     {
                         List<List<int>> drop = boss.drop;
-                        List<int> num = drop[1];
+                        List<int> num = new List<int>(drop[1]);
                         num[2] -= (int)roleData.Luck;
                         if (gameData.treasurePotion)
                         {

@@ -500,7 +500,7 @@ namespace Sydavo.Role
                             rd.Power *= (1 + skillInfo.effect[2] / 100);
                         }
 
-                        powerHuDun = skillInfo.effect[0] + rd.Power + skillInfo.effect[1] / 100;
+                        powerHuDun = skillInfo.effect[0] + rd.Power * skillInfo.effect[1] / 100;
                         break;
                     case HeroSkillEnum.无情突袭:
                         addHarm += (skillInfo.effect[0] - 100) * arg.harm / 100;
@@ -566,7 +566,7 @@ namespace Sydavo.Role
                     SkillStruct spokong = Parser.GetSkill(pokongKey.ToString());
                     for (int i = 0; i < arg.elementsweak.Length; i++)
                     {
-                        switch (i)
+                        switch (i + 1)
                         {
                             case 1:
                                 addFire += arg.fire * spokong.effect[2] / 100;
@@ -761,7 +761,7 @@ namespace Sydavo.Role
                             arg.cold = num;
                             arg.light = num;
                             arg.poison = num;
-                            arg.armorDefense *= (1 - boss.effect[2]) / 100;
+                            arg.armorDefense *= (1 - boss.effect[2] / 100);
                         }
 
                         bossAttackNum = 0;

@@ -24,6 +24,7 @@ public static class Program
                 Console.WriteLine("error: " + e.Message);
             }
         }
+        Engine.Quit();
     }
 
     /// <summary>The scene roots the code finds by name, tag or place, and the object holding AppFacade.</summary>
@@ -127,6 +128,10 @@ public static class Program
         if (image != null && image.sprite != null)
         {
             line += " [" + image.sprite.name + "]";
+        }
+        if (tr.localPosition != Vector3.zero)
+        {
+            line += string.Format(CultureInfo.InvariantCulture, " @{0:0.##},{1:0.##}", tr.localPosition.x, tr.localPosition.y);
         }
         Console.WriteLine(line);
         foreach (Transform child in tr)

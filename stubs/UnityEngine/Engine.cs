@@ -70,6 +70,15 @@ namespace UnityEngine
             Input.EndFrame();
         }
 
+        /// <summary>Host: the application quits; every live behaviour gets OnApplicationQuit, as in Unity.</summary>
+        public static void Quit()
+        {
+            foreach (MonoBehaviour b in LiveBehaviours())
+            {
+                Send(b, "OnApplicationQuit");
+            }
+        }
+
         /// <summary>Destroys every scene object (with OnDisable/OnDestroy) and clears the stand-ins' static state.</summary>
         public static void Reset()
         {

@@ -78,7 +78,7 @@ namespace UnityEngine
             return blank;
         }
 
-        /// <summary>A prefab out of the scene named name; its view file, if any, lists one child path a line.</summary>
+        /// <summary>A prefab out of the scene named name; its view file, if any, lists one child path a line (a line "tag=T" tags the prefab).</summary>
         static GameObject Prefab(string viewFile, string name)
         {
             GameObject root = new GameObject(name, true, false);
@@ -87,7 +87,11 @@ namespace UnityEngine
                 foreach (string line in File.ReadAllLines(viewFile))
                 {
                     string childPath = line.Trim();
-                    if (childPath.Length > 0)
+                    if (childPath.StartsWith("tag="))
+                    {
+                        root.tag = childPath.Substring(4);
+                    }
+                    else if (childPath.Length > 0)
                     {
                         root.transform.Find(childPath);
                     }

@@ -23,6 +23,12 @@ public class AppFacade : MonoBehaviour
         Panels.CreatePanel("Logon");
     }
 
+    /// <summary>The game is saved when it quits (inside a dungeon with its map: the next start offers to go back).</summary>
+    void OnApplicationQuit()
+    {
+        GameData.Instance().Save(0, true);
+    }
+
     void OnDestroy()
     {
         EventKit.Unsubscribe("Start_Play_Game", OnStartPlayGame);

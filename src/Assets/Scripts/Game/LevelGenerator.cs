@@ -1213,7 +1213,7 @@ namespace Sydavo.Game
 
 						t.SetParent(tr);
 						t.localScale = UnityEngine.Vector3.one*0.5f;
-						t.localPosition = new UnityEngine.Vector3((0.5f + obj.X) * MSize, -(0.5f + obj.Y) * MSize, 0);
+						t.localPosition = new UnityEngine.Vector3((0.5f + obj.Y) * MSize, -(0.5f + obj.X) * MSize, 0);
 						Drop obup = gatePrefab.GetComponent<Drop>();
 						if (obup != null)
 						{

@@ -147,6 +147,11 @@ public class DungeonTests : System.IDisposable
         }
         int cells = map.GetAllCells().Count(c => c.Terrain > TerrainType.UpStairway);
         Assert.Equal(cells, things + System.Math.Max(0, map.GetAllCells().Count(c => c.Terrain == TerrainType.Trap) - 4));
+        Rotorz.Tile.TileSystem tiles = Play.At("Map(Clone)/TileMap").GetComponents<Rotorz.Tile.TileSystem>()[0];
+        foreach (Cell c in map.GetAllCells().Where(c => c.Terrain == TerrainType.Room))
+        {
+            Assert.Equal((c.Row + c.Column) % 2 == 0 ? "Sand1" : "Sand2", tiles.GetTile(c.Column, c.Row).brush.name); // painted as (Column, Row)
+        }
         Assert.Equal(TerrainType.UpStairway, map.GetCell(Pos()[0], Pos()[1]).Terrain);
         Assert.Equal(new Vector3(Pos()[1] + 0.5f, -Pos()[0] - 0.5f, 0), Level.Main.transform.localPosition);
         Assert.Equal(RoleType.Hero, Level.Main.roleType);
@@ -190,12 +195,15 @@ public class DungeonTests : System.IDisposable
     public void SteppingOnAChestOpensItAndOnABuffPicksIt()
     {
         Enter(Picture("      ", " UI.  ", " T    ", "      "));
+        Data.tasks = new List<TaskInfo> { new TaskInfo { key = 1, task = 2 }, new TaskInfo { key = 1, task = 3 }, new TaskInfo { key = 1, task = 4 } };
         Walk(Right);
         Assert.Equal(new[] { 1, 1 }, Pos());
         Assert.True(At<TreasureBox>(1, 2).Status);
         Assert.True(Data.Map.GetCell(1, 2).Broken);
         Assert.Equal(2, Data.Items.Count);
         Assert.True(Play.At("UI/Canvas/AuxExPanel/awards").activeSelf);
+        Assert.Equal(1, Data.tasks.Sum(t => t.count));
+        Assert.Single(new[] { 1, 2, 3 }, i => Play.TextAt(Battle + "task_02/num0" + i).StartsWith("1/"));
 
         int flag = At<Drop>(2, 1).Flag;
         Walk(Down);

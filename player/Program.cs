@@ -56,9 +56,10 @@ public static class Program
         switch (a[0])
         {
             case "click":
-                Pointer.Down(Find(a[1]), Vector2.zero);
-                Pointer.Up(Find(a[1]), Vector2.zero, null);
-                Pointer.Click(Find(a[1]), Vector2.zero);
+                GameObject target = Find(a[1]);
+                Pointer.Down(target, Vector2.zero);
+                Pointer.Up(target, Vector2.zero, null);
+                Pointer.Click(target, Vector2.zero);
                 break;
             case "drag":
                 GameObject from = Find(a[1]);

@@ -64,13 +64,14 @@ namespace UnityEngine.EventSystems
 
     /// <summary>
     /// Host: sends one pointer event to target, like Unity's event system: to the enabled components of target that handle
-    /// it, else of its nearest ancestor that has one. An inactive target gets nothing. Returns whether a handler was found.
+    /// it, else of its nearest ancestor that has one. An inactive target gets nothing, nor does a press or click on a target
+    /// whose Graphic is not a raycast target (raycastTarget false). Returns whether a handler was found.
     /// </summary>
     public static class Pointer
     {
         public static bool Down(GameObject target, Vector2 screenPos)
         {
-            return Send<IPointerDownHandler>(target, screenPos, null, (h, e) => h.OnPointerDown(e));
+            return Hit(target) && Send<IPointerDownHandler>(target, screenPos, null, (h, e) => h.OnPointerDown(e));
         }
 
         public static bool Move(GameObject target, Vector2 screenPos)
@@ -85,7 +86,12 @@ namespace UnityEngine.EventSystems
 
         public static bool Click(GameObject target, Vector2 screenPos)
         {
-            return Send<IPointerClickHandler>(target, screenPos, null, (h, e) => h.OnPointerClick(e));
+            return Hit(target) && Send<IPointerClickHandler>(target, screenPos, null, (h, e) => h.OnPointerClick(e));
+        }
+
+        static bool Hit(GameObject target)
+        {
+            return target == null || Array.TrueForAll(target.GetComponents<UI.Graphic>(), g => g.raycastTarget);
         }
 
         static bool Send<T>(GameObject target, Vector2 screenPos, GameObject underPointer, Action<T, PointerEventData> call)

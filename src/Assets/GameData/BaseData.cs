@@ -694,7 +694,7 @@ public class EquipItem : Item
             Debug.LogErrorFormat("无法查找到装备{0}的属性.", ID);
         }
         int quality = dd.value;
-        int erID = GameUtil.Random(1, 24);
+        int erID = GameUtil.Random(1, 23);
         EquipmentRandomStruct er = Parser.GetEquipRandom(erID.ToString());
         if (er != null)
         {

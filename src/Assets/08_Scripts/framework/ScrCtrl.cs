@@ -7,31 +7,32 @@ namespace torveNia
     public class ScrCtrl : MonoBehaviour
     {
         /// <summary>
-        /// Shows count items, the children of this object (made from prefab where there are fewer, named by their
-        /// index), fills each with fill(item, index) and hides the ones past count.
+        /// Shows count items, the children of the scroller's Container (this object's sibling; made from prefab where
+        /// there are fewer, named by their index), fills each with fill(item, index) and hides the ones past count.
         /// </summary>
         public void StartScrollView(GameObject prefab, int count, Action<GameObject, int> fill)
         {
+            Transform content = transform.parent.Find("Container");
             for (int i = 0; i < count; i++)
             {
                 GameObject item;
-                if (i < transform.childCount)
+                if (i < content.childCount)
                 {
-                    item = transform.GetChild(i).gameObject;
+                    item = content.GetChild(i).gameObject;
                 }
                 else
                 {
                     item = Instantiate(prefab);
-                    item.transform.SetParent(transform);
+                    item.transform.SetParent(content);
                     item.transform.localScale = Vector3.one;
                 }
                 item.name = i.ToString();
                 item.SetActive(true);
                 fill(item, i);
             }
-            for (int i = count; i < transform.childCount; i++)
+            for (int i = count; i < content.childCount; i++)
             {
-                transform.GetChild(i).gameObject.SetActive(false);
+                content.GetChild(i).gameObject.SetActive(false);
             }
         }
     }

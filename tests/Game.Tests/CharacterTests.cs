@@ -166,7 +166,7 @@ public class CharacterTests
         using (var play = Open())
         {
             play.Click(P + "标签_3_1");
-            play.Click(P + "设置/scroll/ScrCtrl/11002");
+            play.Click(P + "设置/scroll/Container/11002");
             Assert.True(Play.At(P + "图鉴").activeSelf);
             Assert.Equal("骷髅", Play.TextAt(P + "图鉴/name/text"));
             Assert.Equal("90", Play.TextAt(P + "图鉴/生命/num"));
@@ -192,9 +192,9 @@ public class CharacterTests
                 Assert.True(Play.At(P + "设置/开关/音乐开关/off").activeSelf);
                 play.Click(P + "设置/开关/语言开关");
                 Assert.Equal("english", LocalizationManager.Instance.Language);
-                Assert.Equal("Goblin", Play.TextAt(P + "设置/scroll/ScrCtrl/11001/name"));
+                Assert.Equal("Goblin", Play.TextAt(P + "设置/scroll/Container/11001/name"));
                 play.Click(P + "设置/开关/语言开关");
-                Assert.Equal("哥布林", Play.TextAt(P + "设置/scroll/ScrCtrl/11001/name"));
+                Assert.Equal("哥布林", Play.TextAt(P + "设置/scroll/Container/11001/name"));
                 play.Click(P + "回城/取消");
                 play.Click(P + "设置/回城");
                 Assert.False(Play.At(P + "回城").activeSelf);

@@ -41,7 +41,7 @@ public class TaskTests : System.IDisposable
         play.Click("UI/Canvas/MainPanel/bg/task");
         Assert.Equal("等级 I", Play.TextAt(Panel + "zuo/title"));
         Assert.Equal("1/5", Play.TextAt(Panel + "zuo/desbg/achive/03"));
-        Assert.Equal("碎罐 V", Play.TextAt(Panel + "zuo/Scroller/ScrCtrl/29/29/text"));
+        Assert.Equal("碎罐 V", Play.TextAt(Panel + "zuo/Scroller/Container/29/29/text"));
         Assert.False(Claimable("zuo/desbg/btn"));
 
         Data.AddLevel(4);
@@ -52,7 +52,7 @@ public class TaskTests : System.IDisposable
         play.Click(Panel + "zuo/desbg/btn");
         Assert.Equal(210, Data.Gem);
         Assert.Equal("10", Play.TextAt(Panel + "zuo/score/num"));
-        Assert.Equal("图标_完成", Play.At(Panel + "zuo/Scroller/ScrCtrl/0/0/tu").GetComponent<Image>().sprite.name);
+        Assert.Equal("图标_完成", Play.At(Panel + "zuo/Scroller/Container/0/0/tu").GetComponent<Image>().sprite.name);
 
         play.Click(Panel + "youbtn");
         Assert.Equal("击杀哥布林", Play.TextAt(Panel + "you/desbg01/text"));

@@ -305,7 +305,7 @@ public class CharacterTests
         {
             GameData gd = GameData.Instance();
             Assert.Equal(1, gd.Items[1].ID);
-            play.Drag(P + "装备/背包/grid/格子(Clone)/背包物品", P + "装备/人物");   // a material
+            play.Drag(P + "装备/背包/grid/格子1/背包物品", P + "装备/人物");   // a material
             play.Drag(Bag0, P + "装备/背包");
             Assert.Empty(gd.Data.Equips);
             play.Drag(Bag0, P + "装备/人物");

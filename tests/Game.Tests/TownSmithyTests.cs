@@ -5,8 +5,8 @@ using Xunit;
 public class TownSmithyTests
 {
     const string P = "UI/Canvas/ShopPanel/";
-    const string Bag0 = P + "背包/grid/0/背包物品", Bag1 = P + "背包/grid/0(Clone)/背包物品";
-    const string Ware0 = P + "仓库/grid/0/仓库物品", Ware1 = P + "仓库/grid/0(Clone)/仓库物品";
+    const string Bag0 = P + "背包/grid/0/背包物品", Bag1 = P + "背包/grid/1/背包物品";
+    const string Ware0 = P + "仓库/grid/0/仓库物品", Ware1 = P + "仓库/grid/1/仓库物品";
 
     [Fact]
     public void SmithyStrengthensRerollsAndEnchants()

@@ -18,6 +18,7 @@ public class Play : IDisposable
         Environment.SetEnvironmentVariable("GAME_DATA_PATH", SaveDir);
         Engine.Reset();
         EventKit.Clear();
+        Sydavo.Game.LevelGenerator.inBattle = false;   // a new process starts out of any dungeon
         Program.Start();
         Frames(0.1f);
     }

@@ -77,7 +77,6 @@ public class MainPanel : UIBehaviour
         AddClick(transform.Find("bg/duanzaofang").gameObject, go => EventKit.Broadcast("DuanZaoFang_Click", go));
         AddClick(transform.Find("bg/shop").gameObject, go => EventKit.Broadcast("Shop_Click", go));
         AddClick(transform.Find("bg/fuben").gameObject, go => EventKit.Broadcast("FuBen_Click", go));
-
         adsTr = transform.Find("bottom/adsbtn");
         AddClick(adsTr.gameObject, OnShowAds);
     }

@@ -24,6 +24,7 @@ public static class Program
                 Console.WriteLine("error: " + e.Message);
             }
         }
+        Engine.Quit();
     }
 
     /// <summary>The scene roots the code finds by name, tag or place, and the object holding AppFacade.</summary>
@@ -56,9 +57,10 @@ public static class Program
         switch (a[0])
         {
             case "click":
-                Pointer.Down(Find(a[1]), Vector2.zero);
-                Pointer.Up(Find(a[1]), Vector2.zero, null);
-                Pointer.Click(Find(a[1]), Vector2.zero);
+                GameObject target = Find(a[1]);
+                Pointer.Down(target, Vector2.zero);
+                Pointer.Up(target, Vector2.zero, null);
+                Pointer.Click(target, Vector2.zero);
                 break;
             case "drag":
                 GameObject from = Find(a[1]);
@@ -126,6 +128,10 @@ public static class Program
         if (image != null && image.sprite != null)
         {
             line += " [" + image.sprite.name + "]";
+        }
+        if (tr.localPosition != Vector3.zero)
+        {
+            line += string.Format(CultureInfo.InvariantCulture, " @{0:0.##},{1:0.##}", tr.localPosition.x, tr.localPosition.y);
         }
         Console.WriteLine(line);
         foreach (Transform child in tr)

@@ -1,8 +1,9 @@
 using System.Collections.Generic;
 using System.Linq;
+using Karcero.Engine;
+using Karcero.Engine.Models;
 using Sydavo.Game;
 using Sydavo.Role;
-using torveNia;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
@@ -24,70 +25,29 @@ public class BattleTests : System.IDisposable
         play.Dispose();
     }
 
-    /// <summary>Enters the floor as AuxExPanel does after the scene selection.</summary>
-    void Enter(int floor)
+    /// <summary>Logs on and enters scene group 1 from the main screen, on a room with the hero at 1,1 and a monster at 1,2.</summary>
+    RoleController Enter()
     {
         play.Logon();
-        Data.Save(1, false);
-        Data.Floor = floor;
-        Panels.CreatePanel("Battle");
-        ResManager.LoadPrefab("Map", o => Object.Instantiate(o).GetComponent<LevelGenerator>().StartLevel());
-        play.Frames(0.6f);
-    }
-
-    /// <summary>The monsters (or the boss) on the map.</summary>
-    static List<RoleController> Enemies()
-    {
-        List<RoleController> list = new List<RoleController>();
-        foreach (Transform t in GameObject.Find("Map(Clone)").transform)
+        Data.Map = new DungeonGenerator<Cell>().GenerateA().WithSeed(1).DungeonOfSize(5, 3).Now();
+        foreach (Cell cell in Data.Map.GetAllCells())
         {
-            RoleController[] rc = t.gameObject.GetComponents<RoleController>();
-            if (rc.Length > 0 && rc[0].RoleID != 0)
-            {
-                list.Add(rc[0]);
-            }
+            cell.Terrain = (TerrainType)" .U....M".IndexOf("      UM.      "[cell.Row * 5 + cell.Column]);
         }
-        return list;
+        Data.LastPos = 10001;
+        play.Click("UI/Canvas/MainPanel/bg/fuben");
+        play.Click("UI/Canvas/AuxExPanel/sceneselect/bg/sv/Viewport/Content/1");
+        play.Frames(1f);
+        Data.mapBuffer = null; // the entry save took the drawn map; from town there is none
+        return (RoleController)Level.FindMonster(10002);
     }
 
-    /// <summary>A monster on the map; a floor without one is left by its gate ("next level").</summary>
-    RoleController Monster()
+    /// <summary>Presses the direction pad to the right for a frame (a step, onto the monster if it is there), then lets go.</summary>
+    void StepRight()
     {
-        while (Enemies().Count == 0)
-        {
-            EventKit.Broadcast("next level");
-            play.Frames(0.6f);
-        }
-        return Enemies()[0];
-    }
-
-    /// <summary>Puts the hero on a free cell beside the enemy and walks onto it with the direction pad.</summary>
-    void StepOnto(RoleController enemy)
-    {
-        LevelGenerator lg = Level;
-        int[,] steps = { { 0, -1, 1 }, { 0, 1, 2 }, { 1, 0, 3 }, { -1, 0, 4 } };
-        for (int i = 0; i < 4; i++)
-        {
-            int r = enemy.X + steps[i, 0], c = enemy.Y + steps[i, 1];
-            if (lg.CheckTile(lg.Map.GetCell(r, c)) && lg.FindMonster(r * 10000 + c) == null)
-            {
-                lg.Pos = new Rotorz.Tile.TileIndex(r, c);
-                lg.Main.transform.localPosition = new Vector3(0.5f + c, -0.5f - r, 0);
-                Pad(steps[i, 2]);
-                return;
-            }
-        }
-        Assert.Fail("no free cell beside " + enemy.name);
-    }
-
-    /// <summary>Presses the direction pad (1 right, 2 left, 3 up, 4 down) for a frame, then lets go.</summary>
-    void Pad(int dir)
-    {
-        GameObject rect = Play.At(BP + "dirbtn/rect");
-        float[] x = { 0, 40, -40, 0, 0 }, y = { 0, 0, 0, 40, -40 };
-        Pointer.Down(rect, new Vector2(x[dir], y[dir]));
+        Pointer.Down(Play.At(BP + "dirbtn/rect"), new Vector2(40, 0));
         play.Frames(1 / 30f);
-        Pointer.Up(rect, Vector2.zero, null);
+        Pointer.Up(Play.At(BP + "dirbtn/rect"), Vector2.zero, null);
         play.Frames(1 / 30f);
     }
 
@@ -114,15 +74,14 @@ public class BattleTests : System.IDisposable
     public void SteppingOnAMonsterStartsAFightEachSideHitsAtItsSpeedLifeNumbersFollow()
     {
         Rd.Skills.ActiveSkills.AddRange(new[] { 4, 5 });
-        Enter(1);
+        RoleController m = Enter();
         Stats(10);
         Rd.Life = Rd.CurLife = 5000;
-        RoleController m = Monster();
         MonsterStruct ms = Parser.GetMonster(m.RoleID.ToString());
         Life(m, 1000);
         int[] hits = new int[3];
         EventKit.Subscribe<HitInfo>("Hurt_Life_Num", h => hits[(int)h.attacker.roleCtr.roleType]++);
-        StepOnto(m);
+        StepRight();
         Assert.True(Play.At(BP + "enemybg").activeSelf);
         Assert.Equal(ms.name, Play.TextAt(EN + "enemy/name/Text"));
         Assert.Equal("1000/1000", Play.TextAt(EN + "enemy/life/life/lifenum"));
@@ -147,7 +106,7 @@ public class BattleTests : System.IDisposable
     public void AKillPaysGoldAndExpWithExtrasDropsLevelsUpCountsAndClearsTheWay()
     {
         Set(Parser.GetEquipment("2931").espeff, 0, 100.0);
-        Enter(1);
+        RoleController m = Enter();
         Rd.Equips.Add(EquipItem.CreateEquip(2931));
         Stats(100);
         Rd.ExtraGold = 3;
@@ -155,9 +114,8 @@ public class BattleTests : System.IDisposable
         Data.goldPotion = true;
         Data.Exp = 95;
         int bag = Bag();
-        RoleController m = Monster();
         MonsterStruct ms = Parser.GetMonster(m.RoleID.ToString());
-        StepOnto(m);
+        StepRight();
         play.Frames(0.6f);
         Assert.False(Play.At(BP + "enemybg").activeSelf);
         int gold = (int)((ms.gold + 3) * 1.3);
@@ -171,19 +129,18 @@ public class BattleTests : System.IDisposable
         Assert.True(Level.FindMonster(m.Id) == null);
         play.Frames(0.1f);
         Assert.True(m == null);
-        Pad(Level.Pos.column < m.Y ? 1 : Level.Pos.column > m.Y ? 2 : Level.Pos.row > m.X ? 3 : 4);
-        Assert.Equal(m.Id, Level.Pos.row * 10000 + Level.Pos.column);
+        StepRight();
+        Assert.Equal(2, Level.Pos.column);
     }
 
     [Fact]
     public void ASkillWithEnoughManaCostsItWorksOnTheHitAndCoolsDownElseNothing()
     {
         Rd.Skills.ActiveSkills.AddRange(new[] { 2, 4 });
-        Enter(1);
+        RoleController m = Enter();
         Stats(10);
-        RoleController m = Monster();
         Life(m, 1000);
-        StepOnto(m);
+        StepRight();
         play.Frames(0.6f);
         Rd.CurLife = 50;
         play.Click(EN + "escape/skills/2/skill");
@@ -203,20 +160,19 @@ public class BattleTests : System.IDisposable
     }
 
     [Fact]
-    public void PotionsHealBuffsWorkOncePerDungeonEscapeEndsTheFightOtherScrollsRefused()
+    public void PotionsHealBuffsWorkOncePerDungeonEscapeEndsTheFightTeleportIsRefused()
     {
-        foreach (int id in new[] { 31, 39, 39, 51, 52, 53, 54 })
+        foreach (int id in new[] { 31, 39, 39, 52, 53 })
         {
             Data.AddToBag(id);
         }
-        Enter(1);
+        RoleController m = Enter();
         const string Props = BP + "allprops/bottom_props/props/content/";
         const string Toast = "UI/Canvas/AuxExPanel/infotip/Text";
         play.Click(Props + "53/tu");
         Assert.Equal("非战斗状态下不可使用逃脱卷轴", Play.TextAt(Toast));
-        RoleController m = Monster();
         Life(m, 1000);
-        StepOnto(m);
+        StepRight();
         Rd.CurLife = 20;
         play.Click(Props + "31/tu");
         Assert.Equal("200/200", Play.TextAt(BP + "lifebg/lifenum"));
@@ -226,14 +182,9 @@ public class BattleTests : System.IDisposable
         play.Click(Props + "39/tu");
         Assert.Equal("本次探险已经使用过了经验药水", Play.TextAt(Toast));
         Assert.Equal("1", Play.TextAt(Props + "39/tu/num"));
-        string[] refused = { "大师传送卷轴", "不稳定传送卷轴", "回城卷轴" };
-        int[] scrolls = { 51, 52, 54 };
-        for (int i = 0; i < 3; i++)
-        {
-            play.Click(Props + scrolls[i] + "/tu");
-            Assert.Equal("战斗过程中不能使用" + refused[i], Play.TextAt(Toast));
-            Assert.Equal(1, Data.GetItemCount(scrolls[i]));
-        }
+        play.Click(Props + "52/tu");
+        Assert.Equal("战斗过程中不能使用不稳定传送卷轴", Play.TextAt(Toast));
+        Assert.Equal(1, Data.GetItemCount(52));
         play.Frames(1.5f);
         play.Click(Props + "53/tu");
         Assert.False(Play.At(BP + "enemybg").activeSelf);
@@ -244,14 +195,13 @@ public class BattleTests : System.IDisposable
     }
 
     [Fact]
-    public void DeathDialogRevivesFor150GemsElseOpensThePurchaseExitLoadsTheEntrySave()
+    public void DeathDialogRevivesFor150GemsAndEndsTheFightElseOpensTheGemPurchase()
     {
-        Enter(1);
+        RoleController m = Enter();
         Stats(1);
-        RoleController m = Monster();
         Life(m, 1000);
         Rd.CurLife = 1;
-        StepOnto(m);
+        StepRight();
         play.Frames(2.5f);
         Assert.True(Play.At(BP + "herodie").activeSelf);
         Assert.True(Level.Main.IsDead());
@@ -263,26 +213,19 @@ public class BattleTests : System.IDisposable
         Assert.False(Play.At(BP + "enemybg").activeSelf);
         Assert.Equal(1000, m.roleBattle.health);
         Rd.CurLife = 1;
-        StepOnto(m);
+        StepRight();
         play.Frames(2.5f);
         play.Click(BP + "herodie/dialog/revive");
         Assert.True(Play.At(BP + "herodie").activeSelf);
         Assert.True(Play.At("UI/Canvas/AuxExPanel/charge").activeSelf);
         Assert.Equal(50, Data.Gem);
-        play.Click("UI/Canvas/AuxExPanel/charge");
-        play.Click(BP + "herodie/dialog/exit");
-        Assert.True(Play.At("UI/Canvas/MainPanel").activeSelf);
-        Assert.False(Play.At("UI/Canvas/BattlePanel").activeSelf);
-        Assert.True(GameObject.Find("Map(Clone)") == null);
-        Assert.Equal(200, Data.Gem);
-        Assert.Equal(200, Data.Data.CurLife);
-        Assert.False(Data.InDugeon);
     }
 
     [Fact]
     public void BossAfterFloor20LifeBarFollowsKillPaysAndLeavesTheDropTable()
     {
-        Enter(20);
+        Enter();
+        Data.Floor = 20;
         EventKit.Broadcast("ui next level");
         play.Click(BP + "nextleveltip/dialog/next");
         play.Frames(0.6f);

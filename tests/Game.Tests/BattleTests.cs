@@ -320,12 +320,12 @@ public class BattleTests : System.IDisposable
     }
 
     [Fact]
-    public void MagicOnABossIgnoresArmorMagicianMakesAllElementsWeak()
+    public void MagicOnABossIgnoresArmorMagicianMakesAllElementsWeakBreakHitsTheWeakenedBossHarder()
     {
-        // 自然女神: life 8300, resistances 20; 奥数冲击 deals 300% power; 魔术师 at 100%; the scythe kills monsters only
+        // 自然女神: life 8300, armor 328, resistances 20; 奥数冲击 deals 300% power; 魔术师 at 100%; the scythe kills monsters only
         Set(Parser.GetSkill("13").effect, 0, 100.0);
         Set(Parser.GetEquipment("2931").espeff, 0, 100.0);
-        Rd.Skills.ActiveSkills.Add(13);
+        Rd.Skills.ActiveSkills.AddRange(new[] { 13, 14 });
         RoleBattle b = Against(90002, 2931);
         Stats(500);
         Rd.Power = 20;
@@ -336,8 +336,12 @@ public class BattleTests : System.IDisposable
         EventKit.Subscribe<int, double>("Boss_Life_Change", (id, v) => bar = v);
         hero.OnHandlePlaySkill("11");
         b.OnRoleHited();
-        Assert.Equal(8300 - 60 - (20 + 20 + 10), b.health, 6);
+        // 破空 adds 20% to each element: (36 - 20) * 2, twice, (30 - 20) * 2, (24 - 20) * 2
+        Assert.Equal(8300 - 60 - 92, b.health, 6);
         Assert.Equal(b.health, bar);
+        b.health = 2000;
+        b.OnRoleHited();
+        Assert.Equal(2000 - Armor(750, 328) - 92, b.health, 6);
     }
 
     [Fact]

@@ -10,9 +10,6 @@ namespace DG.Tweening
 
     public enum Ease
     {
-        Unset,
-        Linear,
-        InQuad,
         OutQuad,
         InQuart,
         OutQuart
@@ -20,16 +17,12 @@ namespace DG.Tweening
 
     public enum PathType
     {
-        Linear,
-        CatmullRom
+        Linear
     }
 
     public enum PathMode
     {
-        Ignore,
-        Full3D,
-        TopDown2D,
-        Sidescroller2D
+        Full3D
     }
 
     public class Tween
@@ -138,7 +131,7 @@ namespace DG.Tweening
             });
         }
 
-        public static Tweener DOLocalMoveY(this Transform target, float endValue, float duration, bool snapping = false)
+        public static Tweener DOLocalMoveY(this Transform target, float endValue, float duration)
         {
             float from = 0;
             float to = 0;
@@ -155,7 +148,7 @@ namespace DG.Tweening
         }
 
         /// <summary>Moves along the way points from where the target is, at an even speed along the straight segments.</summary>
-        public static Tweener DOLocalPath(this Transform target, Vector3[] path, float duration, PathType pathType = PathType.Linear, PathMode pathMode = PathMode.Full3D, int resolution = 10, Color? gizmoColor = null)
+        public static Tweener DOLocalPath(this Transform target, Vector3[] path, float duration, PathType pathType, PathMode pathMode)
         {
             List<Vector3> points = new List<Vector3>();
             List<float> lengths = new List<float>();
@@ -253,15 +246,11 @@ namespace DG.Tweening
     public static class TweenExtensions
     {
         /// <summary>Back to the start values and playing again, the delay too if includeDelay.</summary>
-        public static void Restart(this Tween t, bool includeDelay = true, float changeDelayTo = -1)
+        public static void Restart(this Tween t, bool includeDelay)
         {
             if (!t.active)
             {
                 return;
-            }
-            if (changeDelayTo >= 0)
-            {
-                t.delay = changeDelayTo;
             }
             t.elapsed = includeDelay ? 0 : t.delay;
             t.complete = false;
@@ -420,10 +409,6 @@ namespace DG.Tweening
         {
             switch (ease)
             {
-                case Ease.Linear:
-                    return k;
-                case Ease.InQuad:
-                    return k * k;
                 case Ease.InQuart:
                     return k * k * k * k;
                 case Ease.OutQuart:

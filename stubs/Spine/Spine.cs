@@ -10,15 +10,13 @@ namespace Spine
     public class TrackEntry
     {
         internal readonly int trackIndex;
-        internal readonly string animationName;
         internal readonly bool loop;
         internal float time;
         internal int loopsDone;
 
-        internal TrackEntry(int trackIndex, string animationName, bool loop)
+        internal TrackEntry(int trackIndex, bool loop)
         {
             this.trackIndex = trackIndex;
-            this.animationName = animationName;
             this.loop = loop;
         }
 
@@ -44,7 +42,7 @@ namespace Spine
         /// <summary>Plays the animation on the track in place of the one there.</summary>
         public TrackEntry SetAnimation(int trackIndex, string animationName, bool loop)
         {
-            TrackEntry entry = new TrackEntry(trackIndex, animationName, loop);
+            TrackEntry entry = new TrackEntry(trackIndex, loop);
             tracks[trackIndex] = entry;
             return entry;
         }

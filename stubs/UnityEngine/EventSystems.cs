@@ -1,6 +1,5 @@
 // Stand-in for UnityEngine.EventSystems: pointer event data, the handler interfaces, and Pointer, through which the host sends pointer events.
 using System;
-using UnityEngine;
 
 namespace UnityEngine.EventSystems
 {
@@ -35,7 +34,6 @@ namespace UnityEngine.EventSystems
 
     public struct RaycastResult
     {
-        public GameObject gameObject { get; set; }
     }
 
     public interface IEventSystemHandler

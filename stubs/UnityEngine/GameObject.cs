@@ -19,10 +19,6 @@ namespace UnityEngine
         /// <summary>Set while the object is being destroyed: it counts as inactive.</summary>
         internal bool dying;
 
-        public GameObject() : this("New Game Object")
-        {
-        }
-
         public GameObject(string name) : this(name, false, true)
         {
         }

@@ -44,11 +44,6 @@ namespace UnityEngine
             return button == 0 && pressed;
         }
 
-        public static bool GetMouseButton(int button)
-        {
-            return button == 0 && pressed;
-        }
-
         /// <summary>Host: puts the pointer at screenPos and presses button 0 during the next frame only.</summary>
         public static void Press(Vector2 screenPos)
         {
@@ -96,7 +91,6 @@ namespace UnityEngine
     public enum LogType
     {
         Error = 0,
-        Assert = 1,
         Warning = 2,
         Log = 3,
         Exception = 4

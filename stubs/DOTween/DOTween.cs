@@ -117,32 +117,20 @@ namespace DG.Tweening
 
         public static Tweener DOScaleX(this Transform target, float endValue, float duration)
         {
-            float from = 0;
-            float to = 0;
-            return new Tweener(target, duration, t =>
-            {
-                from = target.localScale.x;
-                to = t.relative ? from + endValue : endValue;
-            }, k =>
+            return Number(target, endValue, duration, () => target.localScale.x, x =>
             {
                 Vector3 s = target.localScale;
-                s.x = from + (to - from) * k;
+                s.x = x;
                 target.localScale = s;
             });
         }
 
         public static Tweener DOLocalMoveY(this Transform target, float endValue, float duration)
         {
-            float from = 0;
-            float to = 0;
-            return new Tweener(target, duration, t =>
-            {
-                from = target.localPosition.y;
-                to = t.relative ? from + endValue : endValue;
-            }, k =>
+            return Number(target, endValue, duration, () => target.localPosition.y, y =>
             {
                 Vector3 p = target.localPosition;
-                p.y = from + (to - from) * k;
+                p.y = y;
                 target.localPosition = p;
             });
         }
@@ -188,13 +176,19 @@ namespace DG.Tweening
 
         public static Tweener DOFillAmount(this Image target, float endValue, float duration)
         {
+            return Number(target, endValue, duration, () => target.fillAmount, v => target.fillAmount = v);
+        }
+
+        /// <summary>A tween of one number of the target, read by get (at the start) and written by set.</summary>
+        static Tweener Number(object target, float endValue, float duration, Func<float> get, Action<float> set)
+        {
             float from = 0;
             float to = 0;
             return new Tweener(target, duration, t =>
             {
-                from = target.fillAmount;
+                from = get();
                 to = t.relative ? from + endValue : endValue;
-            }, k => target.fillAmount = from + (to - from) * k);
+            }, k => set(from + (to - from) * k));
         }
 
         public static int DOKill(this Component target, bool complete = false)

@@ -1,12 +1,18 @@
 // The start: creates the managers, loads the tables and the save, opens the logon panel, then the main screen.
+using System.Collections.Generic;
 using UnityEngine;
 using torveNia;
 
 public class AppFacade : MonoBehaviour
 {
+    public static AppFacade me;
+
+    readonly Dictionary<string, Component> managers = new Dictionary<string, Component>();
+
     void Awake()
     {
-        gameObject.AddComponent<SoundManager>();
+        me = this;
+        managers.Add("SoundManager", gameObject.AddComponent<SoundManager>());
     }
 
     void Start()
@@ -26,6 +32,13 @@ public class AppFacade : MonoBehaviour
     void OnDestroy()
     {
         EventKit.Unsubscribe("Start_Play_Game", OnStartPlayGame);
+    }
+
+    public T GetManager<T>(string name) where T : Component
+    {
+        Component manager;
+        managers.TryGetValue(name, out manager);
+        return manager as T;
     }
 
     void OnStartPlayGame()

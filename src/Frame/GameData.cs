@@ -889,6 +889,7 @@ public class GameData
         if (add == 0)
             return;
         GameData.Instance().Gold += add;
+        var sm = AppFacade.me.GetManager<SoundManager>("SoundManager");
         SoundManager.Play("Sfx/UI/金币钻石增加减少");
         EventKit.Broadcast<int>("Gold_Add", add);
     }
@@ -898,6 +899,7 @@ public class GameData
         if (add == 0)
             return;
         GameData.Instance().Gem += add;
+        var sm = AppFacade.me.GetManager<SoundManager>("SoundManager");
         SoundManager.Play("Sfx/UI/金币钻石增加减少");
         EventKit.Broadcast<int>("Gem_Add", add);
     }

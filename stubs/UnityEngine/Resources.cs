@@ -78,7 +78,7 @@ namespace UnityEngine
             return blank;
         }
 
-        /// <summary>A prefab out of the scene named name; its view file, if any, lists one child path a line (a line "tag=T" tags the prefab).</summary>
+        /// <summary>A prefab out of the scene named name; its view file, if any, lists one child path a line (a line "tag=T" tags the prefab, a line "hide=PATH" holds that node hidden).</summary>
         static GameObject Prefab(string viewFile, string name)
         {
             GameObject root = new GameObject(name, true, false);
@@ -90,6 +90,10 @@ namespace UnityEngine
                     if (childPath.StartsWith("tag="))
                     {
                         root.tag = childPath.Substring(4);
+                    }
+                    else if (childPath.StartsWith("hide="))
+                    {
+                        root.transform.Find(childPath.Substring(5)).gameObject.SetActive(false);
                     }
                     else if (childPath.Length > 0)
                     {

@@ -111,10 +111,10 @@ public static class Program
         return new Vector2(float.Parse(a[i], CultureInfo.InvariantCulture), float.Parse(a[i + 1], CultureInfo.InvariantCulture));
     }
 
-    /// <summary>Prints the active objects under tr with their texts and the sprite names of their images.</summary>
+    /// <summary>Prints the active objects under tr that are not scaled to nothing, with their texts and the sprite names of their images.</summary>
     static void Show(Transform tr, string indent)
     {
-        if (!tr.gameObject.activeSelf)
+        if (!tr.gameObject.activeSelf || tr.localScale == Vector3.zero)
         {
             return;
         }

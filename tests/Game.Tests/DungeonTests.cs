@@ -373,6 +373,19 @@ public class DungeonTests : System.IDisposable
     }
 
     [Fact]
+    public void ExitFromDeathShowsTheEntrySaveOnTheMainScreen()
+    {
+        Enter(Picture("      ", " U... ", " ...D ", "      "));
+        Data.Gold = 36;
+        EventKit.Broadcast("Hero_Die");
+        play.Click(Battle + "herodie/dialog/revive");
+        EventKit.Broadcast("Hero_Die");
+        play.Click(Battle + "herodie/dialog/exit");
+        Assert.Equal("200", Play.TextAt("UI/Canvas/MainPanel/bottom/gembg/num"));
+        Assert.Equal("0", Play.TextAt("UI/Canvas/MainPanel/bottom/goldbg/num"));
+    }
+
+    [Fact]
     public void StepStopsAtVoidAndAtObstaclesOnlyOnStoryFloors()
     {
         Enter(Picture("      ", " UO.  ", " .    ", "      "));

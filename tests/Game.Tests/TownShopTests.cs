@@ -146,6 +146,7 @@ public class TownShopTests
         using (var play = OpenShop(0, 100))
         {
             GameData data = GameData.Instance();
+            Assert.False(Shown(Shop + "确认"));
             Buy(play, 6);
             Assert.Equal("金币不足", Play.TextAt(Shop + "确认/desc"));
             Buy(play, 0);
@@ -197,6 +198,29 @@ public class TownShopTests
             Assert.Equal("钻石不足", Play.TextAt(Shop + "确认/desc"));
             Assert.Equal(30, data.Gem);
             Assert.Equal(before, data.Shop);
+        }
+    }
+
+    [Fact]
+    public void OnlineTimeCountsDownToTheFreeRefresh()
+    {
+        using (var play = OpenShop(0, 200))
+        {
+            GameData data = GameData.Instance();
+            play.Frames(5);
+            Assert.Equal("59:55", Play.TextAt(Shop + "商店/时间/time"));
+            play.Click(Shop + "关闭");
+            data.OnlineTime = ShopPanel.ShopFreshTime - 2;
+            play.Frames(3);
+            play.Click(Main + "bg/shop");
+            Assert.Equal("免费", Play.TextAt(Shop + "商店/时间/time"));
+            Assert.Equal("0", Play.TextAt(Shop + "商店/商店刷新/Image/num"));
+
+            List<ShopItem> before = new List<ShopItem>(data.Shop);
+            play.Click(Shop + "商店/商店刷新/刷新");
+            Assert.Equal(200, data.Gem);
+            Assert.DoesNotContain(before[5], data.Shop);
+            Assert.Equal("60:00", Play.TextAt(Shop + "商店/时间/time"));
         }
     }
 

@@ -9,6 +9,8 @@ public class AppFacade : MonoBehaviour
 
     readonly Dictionary<string, Component> managers = new Dictionary<string, Component>();
 
+    private int OnlineRTime;
+
     void Awake()
     {
         me = this;
@@ -21,6 +23,17 @@ public class AppFacade : MonoBehaviour
         GameData.Load();
         EventKit.Subscribe("Start_Play_Game", OnStartPlayGame);
         Panels.CreatePanel("Logon");
+    }
+
+    //在线时长 商店免费刷新用
+    void Update()
+    {
+        int t = (int)Time.realtimeSinceStartup - OnlineRTime;
+        if (t > 0)
+        {
+            OnlineRTime += t;
+            GameData.Instance().OnlineTime += t;
+        }
     }
 
     /// <summary>The game is saved when it quits (inside a dungeon with its map: the next start offers to go back).</summary>

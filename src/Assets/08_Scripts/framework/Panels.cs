@@ -37,6 +37,8 @@ namespace torveNia
             }
             else
             {
+                //已显示的窗口 重新打开
+                panel.gameObject.SetActive(false);
                 panel.gameObject.SetActive(true);
             }
             if (type == ViewType.ViewWindow)

@@ -332,31 +332,18 @@ namespace UnityEngine
             coroutines.Remove(c);
         }
 
-        /// <summary>Runs the coroutine to its next wait; a yielded IEnumerator runs nested, to its end, before the outer one goes on.</summary>
+        /// <summary>Runs the coroutine to its next wait.</summary>
         static void Advance(Coroutine c)
         {
             try
             {
-                while (!c.done)
+                if (c.routine.MoveNext())
                 {
-                    IEnumerator top = c.stack.Peek();
-                    if (!top.MoveNext())
-                    {
-                        c.stack.Pop();
-                        if (c.stack.Count == 0)
-                        {
-                            StopCoroutine(c);
-                        }
-                        continue;
-                    }
-                    IEnumerator nested = top.Current as IEnumerator;
-                    if (nested != null)
-                    {
-                        c.stack.Push(nested);
-                        continue;
-                    }
-                    c.Wait(top.Current, frameCount, time);
-                    return;
+                    c.Wait(c.routine.Current, frameCount, time);
+                }
+                else
+                {
+                    StopCoroutine(c);
                 }
             }
             catch (Exception e)

@@ -27,9 +27,6 @@ namespace UnityEngine.EventSystems
 
         /// <summary>The object under the pointer.</summary>
         public GameObject pointerEnter { get; set; }
-
-        /// <summary>The object that was pressed.</summary>
-        public GameObject pointerPress { get; set; }
     }
 
     public struct RaycastResult
@@ -102,7 +99,6 @@ namespace UnityEngine.EventSystems
             PointerEventData data = new PointerEventData(EventSystem.current);
             data.position = screenPos;
             data.pointerEnter = underPointer != null ? underPointer : target;
-            data.pointerPress = target;
             if (target == null || !target.activeInHierarchy)
             {
                 return false;

@@ -87,13 +87,27 @@ namespace UnityEngine
 
         public Component AddComponent(Type type)
         {
-            if (type.IsAbstract || type.IsInterface || !typeof(Component).IsAssignableFrom(type) || typeof(Transform).IsAssignableFrom(type))
+            if (!CanAdd(type))
             {
                 throw new ArgumentException("AddComponent: cannot add a " + type.FullName);
             }
+            return Add(type, false);
+        }
+
+        static bool CanAdd(Type type)
+        {
+            return !type.IsAbstract && !type.IsInterface && typeof(Component).IsAssignableFrom(type) && !typeof(Transform).IsAssignableFrom(type);
+        }
+
+        Component Add(Type type, bool onDemand)
+        {
             Component component = (Component)Activator.CreateInstance(type, true);
             component.owner = this;
             Cloner.InitSerializedFields(component);
+            if (onDemand)
+            {
+                component.OnAddedOnDemand();
+            }
             components.Add(component);
             Engine.ComponentAdded(component);
             return component;
@@ -109,18 +123,7 @@ namespace UnityEngine
                     return (T)(object)c;
                 }
             }
-            Type type = typeof(T);
-            if (type.IsAbstract || type.IsInterface || !typeof(Component).IsAssignableFrom(type) || typeof(Transform).IsAssignableFrom(type))
-            {
-                return default(T);
-            }
-            Component added = (Component)Activator.CreateInstance(type, true);
-            added.owner = this;
-            Cloner.InitSerializedFields(added);
-            added.OnAddedOnDemand();
-            components.Add(added);
-            Engine.ComponentAdded(added);
-            return (T)(object)added;
+            return CanAdd(typeof(T)) ? (T)(object)Add(typeof(T), true) : default(T);
         }
 
         /// <summary>The components that are a T, in order; adds nothing.</summary>
@@ -137,14 +140,9 @@ namespace UnityEngine
             return found.ToArray();
         }
 
-        /// <summary>The first active object of that name in the scene ("a/b" is a path from a root).</summary>
+        /// <summary>The first active object of that name in the scene.</summary>
         public static GameObject Find(string name)
         {
-            if (name.Contains("/"))
-            {
-                GameObject go = FindPath(name.TrimStart('/'));
-                return go != null && go.activeInHierarchy ? go : null;
-            }
             foreach (GameObject go in Engine.SceneObjects())
             {
                 if (go.name == name && go.activeInHierarchy)

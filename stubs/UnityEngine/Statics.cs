@@ -88,21 +88,8 @@ namespace UnityEngine
         }
     }
 
-    public enum LogType
-    {
-        Error = 0,
-        Warning = 2,
-        Log = 3,
-        Exception = 4
-    }
-
     public static class Application
     {
-        public delegate void LogCallback(string condition, string stackTrace, LogType type);
-
-        /// <summary>Every message of Debug, as in Unity; the host can watch for errors here.</summary>
-        public static event LogCallback logMessageReceived;
-
         /// <summary>$GAME_DATA_PATH, else ~/.dungeon-crawler; made if missing.</summary>
         public static string persistentDataPath
         {
@@ -117,74 +104,48 @@ namespace UnityEngine
                 return path;
             }
         }
-
-        internal static void Log(string condition, string stackTrace, LogType type)
-        {
-            Console.Error.WriteLine(type == LogType.Log ? condition : type + ": " + condition);
-            if (stackTrace.Length > 0)
-            {
-                Console.Error.WriteLine(stackTrace);
-            }
-            if (logMessageReceived != null)
-            {
-                logMessageReceived(condition, stackTrace, type);
-            }
-        }
     }
 
     public static class Debug
     {
         public static void Log(object message)
         {
-            Application.Log(Convert.ToString(message), string.Empty, LogType.Log);
+            Console.Error.WriteLine(message);
         }
 
         public static void LogFormat(string format, params object[] args)
         {
-            Application.Log(string.Format(format, args), string.Empty, LogType.Log);
+            Console.Error.WriteLine(format, args);
         }
 
         public static void LogWarningFormat(string format, params object[] args)
         {
-            Application.Log(string.Format(format, args), string.Empty, LogType.Warning);
+            Console.Error.WriteLine("Warning: " + string.Format(format, args));
         }
 
         public static void LogError(object message)
         {
-            Application.Log(Convert.ToString(message), string.Empty, LogType.Error);
+            Console.Error.WriteLine("Error: " + message);
         }
 
         public static void LogErrorFormat(string format, params object[] args)
         {
-            Application.Log(string.Format(format, args), string.Empty, LogType.Error);
+            Console.Error.WriteLine("Error: " + string.Format(format, args));
         }
 
         public static void LogException(Exception exception)
         {
-            Application.Log(exception.GetType().Name + ": " + exception.Message, exception.StackTrace ?? string.Empty, LogType.Exception);
+            Console.Error.WriteLine("Exception: " + exception.GetType().Name + ": " + exception.Message);
+            Console.Error.WriteLine(exception.StackTrace);
         }
     }
 
     public static class LayerMask
     {
-        /// <summary>Unity's built-in layers; -1 for any other name.</summary>
+        /// <summary>Unity's built-in layer "UI"; -1 for any other name.</summary>
         public static int NameToLayer(string layerName)
         {
-            switch (layerName)
-            {
-                case "Default":
-                    return 0;
-                case "TransparentFX":
-                    return 1;
-                case "Ignore Raycast":
-                    return 2;
-                case "Water":
-                    return 4;
-                case "UI":
-                    return 5;
-                default:
-                    return -1;
-            }
+            return layerName == "UI" ? 5 : -1;
         }
     }
 

@@ -18,12 +18,8 @@ namespace UnityEngine
             get { return parentTransform; }
         }
 
+        /// <summary>Keeps the world position and scale, as Unity's default does.</summary>
         public void SetParent(Transform newParent)
-        {
-            SetParent(newParent, true);
-        }
-
-        public void SetParent(Transform newParent, bool worldPositionStays)
         {
             for (Transform t = newParent; t != null; t = t.parentTransform)
             {
@@ -49,11 +45,8 @@ namespace UnityEngine
                     Engine.AddRoot(owner);
                 }
             }
-            if (worldPositionStays)
-            {
-                position = worldPos;
-                localScl = Divide(worldScale, parentTransform == null ? Vector3.one : parentTransform.lossyScale, localScl);
-            }
+            position = worldPos;
+            localScl = Divide(worldScale, parentTransform == null ? Vector3.one : parentTransform.lossyScale, localScl);
             Engine.Sync(owner);
         }
 
@@ -221,7 +214,7 @@ namespace UnityEngine
             return t.owner;
         }
 
-        internal virtual void CopyLocal(Transform from)
+        internal void CopyLocal(Transform from)
         {
             localPos = from.localPos;
             localScl = from.localScl;
@@ -237,22 +230,10 @@ namespace UnityEngine
 
     public class RectTransform : Transform
     {
-        /// <summary>A new RectTransform's size, 100 x 100 around its pivot in the middle.</summary>
-        Vector2 size = new Vector2(100, 100);
-
+        /// <summary>100 x 100 around its pivot in the middle.</summary>
         public Rect rect
         {
-            get { return new Rect(-size.x * 0.5f, -size.y * 0.5f, size.x, size.y); }
-        }
-
-        internal override void CopyLocal(Transform from)
-        {
-            base.CopyLocal(from);
-            RectTransform r = from as RectTransform;
-            if (r != null)
-            {
-                size = r.size;
-            }
+            get { return new Rect(-50, -50, 100, 100); }
         }
     }
 }

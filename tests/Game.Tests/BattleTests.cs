@@ -1,7 +1,5 @@
 using System.Collections.Generic;
 using System.Linq;
-using Karcero.Engine;
-using Karcero.Engine.Models;
 using Sydavo.Game;
 using Sydavo.Role;
 using UnityEngine;
@@ -28,17 +26,7 @@ public class BattleTests : System.IDisposable
     /// <summary>Logs on and enters scene group 1 from the main screen, on a room with the hero at 1,1 and a monster at 1,2.</summary>
     RoleController Enter()
     {
-        play.Logon();
-        Data.Map = new DungeonGenerator<Cell>().GenerateA().WithSeed(1).DungeonOfSize(5, 3).Now();
-        foreach (Cell cell in Data.Map.GetAllCells())
-        {
-            cell.Terrain = (TerrainType)" .U....M".IndexOf("      UM.      "[cell.Row * 5 + cell.Column]);
-        }
-        Data.LastPos = 10001;
-        play.Click("UI/Canvas/MainPanel/bg/fuben");
-        play.Click("UI/Canvas/AuxExPanel/sceneselect/bg/sv/Viewport/Content/1");
-        play.Frames(1f);
-        Data.mapBuffer = null; // the entry save took the drawn map; from town there is none
+        play.Enter(Play.Picture("     ", " UM. ", "     "));
         return (RoleController)Level.FindMonster(10002);
     }
 

@@ -1,5 +1,7 @@
 using System;
 using System.IO;
+using Karcero.Engine;
+using Karcero.Engine.Models;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
@@ -72,5 +74,35 @@ public class Play : IDisposable
     {
         Click("UI/Canvas/LogonPanel/UI/button");
         Frames(0.1f);
+    }
+
+    /// <summary>A map drawn row by row: ' ' void, '.' room, U start, D gate, T buff, O obstacle, I chest, M monster.</summary>
+    public static Map<Cell> Picture(params string[] rows)
+    {
+        Map<Cell> map = new DungeonGenerator<Cell>().GenerateA().WithSeed(1).DungeonOfSize(rows[0].Length, rows.Length).Now();
+        foreach (Cell cell in map.GetAllCells())
+        {
+            cell.Terrain = (TerrainType)" .UDTOIM".IndexOf(rows[cell.Row][cell.Column]);
+            if (cell.Terrain == TerrainType.UpStairway)
+            {
+                GameData.Instance().LastPos = cell.Row * 10000 + cell.Column;
+            }
+        }
+        return map;
+    }
+
+    /// <summary>Logs on, takes the items, opens the scene list from the main screen and picks group 1 (on the given map, if any).</summary>
+    public void Enter(Map<Cell> map = null, params int[] items)
+    {
+        Logon();
+        GameData.Instance().Map = map;
+        foreach (int id in items)
+        {
+            GameData.Instance().AddToBag(id);
+        }
+        Click("UI/Canvas/MainPanel/bg/fuben");
+        Click("UI/Canvas/AuxExPanel/sceneselect/bg/sv/Viewport/Content/1");
+        Frames(1f);
+        GameData.Instance().mapBuffer = null; // a preset map went into the entry save's buffer; from town there is none
     }
 }

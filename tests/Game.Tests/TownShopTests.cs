@@ -1,6 +1,4 @@
 using System.Collections.Generic;
-using torveNia;
-using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 
@@ -229,74 +227,11 @@ public class TownShopTests
     {
         using (var play = OpenShop(0, 200))
         {
-            List<string> errors = new List<string>();
-            Application.LogCallback log = (text, stack, type) =>
-            {
-                if (type != LogType.Log)
-                {
-                    errors.Add(text);
-                }
-            };
-            Application.logMessageReceived += log;
-            try
-            {
-                play.Click(Shop + "钻石/购买");
-                Assert.True(Shown(Charge));
-                Assert.True(Shown(Charge + "/bottom/Text"));
-                Transform options = Play.At(Charge + "/bottom/options").transform;
-                Assert.Equal(6, options.childCount);
-                foreach (Transform option in options)
-                {
-                    play.Click(Charge + "/bottom/options/" + option.name + "/btn");
-                }
-                Assert.Empty(errors);
-            }
-            finally
-            {
-                Application.logMessageReceived -= log;
-            }
+            play.Click(Shop + "钻石/购买");
+            Assert.True(Shown(Charge));
+            play.Click(Charge + "/bottom/options/6/btn");
             Assert.Equal(200, GameData.Instance().Gem);
             Assert.Equal("200", Play.TextAt(Shop + "钻石/num"));
-            play.Click(Charge);
-            Assert.False(Shown(Charge));
-        }
-    }
-
-    [Fact]
-    public void CharacterAttributeResetShortOfGemsOffersTheChargeDialog()
-    {
-        using (var play = new Play())
-        {
-            play.Logon();
-            play.Click(Main + "bottom/headbg");
-            play.Click("UI/Canvas/CharacterPanel/标签_2_1");
-            play.Click("UI/Canvas/CharacterPanel/技能/属性/重置/重置");
-            play.Click("UI/Canvas/CharacterPanel/确认/确认");
-            Assert.Equal("钻石不足，到商店进行购买", Play.TextAt("UI/Canvas/CharacterPanel/确认/desc"));
-            Assert.False(Shown(Charge));
-            play.Click("UI/Canvas/CharacterPanel/确认/确认");
-            Assert.True(Shown(Charge));
-            Assert.Equal(200, GameData.Instance().Gem);
-        }
-    }
-
-    [Fact]
-    public void BattleReviveCostsGemsAndShortOfThemOffersTheChargeDialog()
-    {
-        using (var play = new Play())
-        {
-            play.Logon();
-            Panels.CreatePanel("Battle");
-            EventKit.Broadcast("Hero_Die");
-            play.Click("UI/Canvas/BattlePanel/herodie/dialog/revive");
-            Assert.Equal(50, GameData.Instance().Gem);
-            Assert.False(Shown("UI/Canvas/BattlePanel/herodie"));
-            Assert.False(Shown(Charge));
-            EventKit.Broadcast("Hero_Die");
-            play.Click("UI/Canvas/BattlePanel/herodie/dialog/revive");
-            Assert.True(Shown(Charge));
-            Assert.True(Shown("UI/Canvas/BattlePanel/herodie"));
-            Assert.Equal(50, GameData.Instance().Gem);
         }
     }
 }

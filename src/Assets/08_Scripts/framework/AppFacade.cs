@@ -1,4 +1,3 @@
-// The start: creates the managers, loads the tables and the save, opens the logon panel, then the main screen.
 using System.Collections.Generic;
 using UnityEngine;
 using torveNia;
@@ -36,7 +35,7 @@ public class AppFacade : MonoBehaviour
         }
     }
 
-    /// <summary>The game is saved when it quits (inside a dungeon with its map: the next start offers to go back).</summary>
+    //退出时存档 在地牢中则连地图一起保存,下次启动可返回
     void OnApplicationQuit()
     {
         GameData.Instance().Save(0, true);

@@ -1,4 +1,3 @@
-// The framework's logger.
 using UnityEngine;
 
 namespace torveNia

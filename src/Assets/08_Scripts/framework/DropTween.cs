@@ -1,15 +1,15 @@
-// The framework's number drop: a hit number jumps aside and falls, then calls back.
 using System;
 using DG.Tweening;
 using UnityEngine;
 
 namespace torveNia
 {
+    //伤害数字 弹向一侧后落下
     public class DropTween : MonoBehaviour
     {
         const float Time = 0.6f;
 
-        /// <summary>dir 1 drops to the left, any other to the right; callback gets this object at the end.</summary>
+        //dir为1向左落 其他向右;结束时回调本物体
         public void Drop(int dir, Action<GameObject> callback)
         {
             float side = dir == 1 ? -1f : 1f;

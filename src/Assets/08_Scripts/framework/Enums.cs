@@ -1,6 +1,4 @@
-// The game's enums, with the values of its tables.
-
-/// <summary>The chest kinds: the Flag of a TreasureBox, the n of its prefab "Maps/箱子n" (Scenes' casepro order).</summary>
+//宝箱类型 即TreasureBox的Flag,预制体"Maps/箱子n"的n,顺序同Scene表的casepro
 public enum TBOX
 {
     COMMON = 1,
@@ -10,30 +8,28 @@ public enum TBOX
     JAR = 5
 }
 
-/// <summary>
-/// Indexes into a Drop chest's quality weights (index i weighs equipment quality i + 1): a gold chest lowers the
-/// weight of the normal quality, a gem chest that of the high one (as BattlePanel's elite drop lowers index 2).
-/// </summary>
+//Drop表宝箱品质权重的下标(下标i为装备品质i+1)
+//金币箱降低普通品质的权重,钻石箱降低高品质的(同BattlePanel精英怪掉落降低下标2)
 public enum QUALITY
 {
     NORMAL = 0,
     HIGH = 2
 }
 
-/// <summary>Skill table keys that the code tests for.</summary>
+//Skill表的key
 public enum SKILL_ID
 {
     COIN_REWARDS_UP = 10
 }
 
-/// <summary>Item table keys that the code names.</summary>
+//Item表的key
 public enum ITEMID
 {
     USE53 = 53,
     USE54 = 54
 }
 
-/// <summary>The active skills: their Skill table keys.</summary>
+//主动技能 值为Skill表的key
 public enum HeroSkillEnum
 {
     嗜血 = 1,
@@ -48,7 +44,7 @@ public enum HeroSkillEnum
     魔法武器 = 18
 }
 
-/// <summary>The bosses: their Boss table keys.</summary>
+//值为Boss表的key
 public enum BossType
 {
     巨蟹领主 = 90001,

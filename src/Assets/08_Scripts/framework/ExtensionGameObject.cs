@@ -1,4 +1,3 @@
-// The framework's GameObject extension: grays an Image and turns its clicks on or off.
 using UnityEngine;
 using UnityEngine.UI;
 

@@ -1,4 +1,3 @@
-// The framework's Text extension: sets a text from a key of the Language table.
 using System;
 using UnityEngine.UI;
 
@@ -11,13 +10,13 @@ namespace torveNia
             Localize(text).SetContent(key, null, null);
         }
 
-        /// <summary>The translated text passes through edit (may be null) before it is shown.</summary>
+        //翻译后的文本先经edit处理再显示,edit可为null
         public static void SetTextContent(this Text text, string key, Func<string, string> edit)
         {
             Localize(text).SetContent(key, edit, null);
         }
 
-        /// <summary>The translated text is a format for the arguments, e.g. "是否花费{0}钻扩充背包".</summary>
+        //翻译后的文本作为格式串,如"是否花费{0}钻扩充背包"
         public static void SetTextContent(this Text text, string format, object arg0, params object[] args)
         {
             object[] all = new object[args.Length + 1];

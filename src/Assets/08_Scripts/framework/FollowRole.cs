@@ -1,21 +1,20 @@
-// The framework's camera follower: the dungeon's camera glides after its target, the hero.
 using UnityEngine;
 
+//地牢的相机 跟随英雄
 public class FollowRole : MonoBehaviour
 {
-    /// <summary>Each frame the camera closes Speed * deltaTime of its gap to the target; within Near it is there.</summary>
+    //每帧缩小与目标距离的Speed*deltaTime,小于Near即到达
     const float Speed = 8f;
     const float Near = 0.05f;
 
     public Transform Target;
 
-    /// <summary>Half the height of the world that the camera shows.</summary>
+    //size为相机显示范围高度的一半
     public void SetSize(float size)
     {
         GetComponent<Camera>().orthographicSize = size;
     }
 
-    /// <summary>True when there is nothing to follow or the camera is over its target.</summary>
     public bool IsFollowFinished()
     {
         if (Target == null)

@@ -1,4 +1,3 @@
-// The framework's helpers: the save folder, random numbers, time, item sprites and the rewarded ad.
 using System;
 using System.Collections.Generic;
 using UnityEngine;
@@ -7,13 +6,13 @@ namespace torveNia
 {
     public static class GameUtil
     {
-        /// <summary>The folder that holds the save.</summary>
+        //存档目录
         public static string DataPath
         {
             get { return Application.persistentDataPath; }
         }
 
-        /// <summary>A whole number from min to max, both included.</summary>
+        //包含max
         public static int Random(int min, int max)
         {
             return UnityEngine.Random.Range(min, max + 1);
@@ -40,13 +39,13 @@ namespace torveNia
             }
         }
 
-        /// <summary>Milliseconds since 1970 (UTC).</summary>
+        //1970年起的毫秒数(UTC)
         public static long GetTime()
         {
             return DateTimeOffset.UtcNow.ToUnixTimeMilliseconds();
         }
 
-        /// <summary>The icon of an item or equipment id; null for an id that no table holds.</summary>
+        //物品或装备的图标,表中没有该id时返回null
         public static Sprite LoadSprite(int id)
         {
             string pic = null;
@@ -73,7 +72,7 @@ namespace torveNia
             return Resources.Load<Sprite>("Icon/" + pic);
         }
 
-        /// <summary>Asks the store SDK for a rewarded ad (the stand-in never plays one).</summary>
+        //激励广告(SDK的替身不会播放)
         public static void ShowRewardedAd()
         {
             StoreSDK.Instance.PlayDefaultAds(0);

@@ -1,10 +1,10 @@
-// The framework's localized text: keeps the key of its Text and redraws it when the language changes.
 using System;
 using UnityEngine;
 using UnityEngine.UI;
 
 namespace torveNia
 {
+    //记住文本的key 切换语言时刷新
     public class Localization : MonoBehaviour
     {
         string key;

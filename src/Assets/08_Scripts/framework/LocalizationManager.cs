@@ -1,4 +1,3 @@
-// The framework's languages: the current one, the Language table's texts, and the switch that redraws the shown texts.
 using System.Collections.Generic;
 using LitJson;
 
@@ -15,7 +14,7 @@ namespace torveNia
             get { return instance; }
         }
 
-        /// <summary>"chinese" or "english", the Language table's columns.</summary>
+        //"chinese"或"english",即Language表的列名
         public string Language { get; private set; }
 
         LocalizationManager()
@@ -23,7 +22,7 @@ namespace torveNia
             Language = "chinese";
         }
 
-        /// <summary>The key's text in the current language; the key itself where the table has none.</summary>
+        //表中没有对应文本时返回key本身
         public string GetText(string key)
         {
             if (string.IsNullOrEmpty(key))

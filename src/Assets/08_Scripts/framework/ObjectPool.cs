@@ -1,4 +1,3 @@
-// The framework's pool: reuses the objects of the small prefabs that come and go (hit numbers, tips).
 using System.Collections.Generic;
 using UnityEngine;
 
@@ -15,7 +14,7 @@ namespace torveNia
             get { return instance; }
         }
 
-        /// <summary>A recovered object of that name, shown again, or a new one from the prefab "Prefabs/name".</summary>
+        //先取回收的物体,没有则从预制体"Prefabs/name"创建
         public GameObject Spawn(string name)
         {
             Stack<GameObject> stack;
@@ -37,7 +36,6 @@ namespace torveNia
             return made;
         }
 
-        /// <summary>Hides the object and keeps it for the next Spawn of that name.</summary>
         public void Recovery(string name, GameObject go)
         {
             go.SetActive(false);

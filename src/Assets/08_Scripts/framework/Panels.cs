@@ -1,4 +1,3 @@
-// The framework's panels: creates a panel from its prefab under the Canvas, shows it, and goes back to the one before.
 using System;
 using System.Collections.Generic;
 using UnityEngine;
@@ -7,17 +6,14 @@ namespace torveNia
 {
     public static class Panels
     {
-        /// <summary>Every panel made, by its object name ("ShopPanel").</summary>
+        //创建过的面板 key为物体名,如"ShopPanel"
         static readonly Dictionary<string, UIBehaviour> panels = new Dictionary<string, UIBehaviour>();
 
-        /// <summary>The windows opened one over the other; Back closes the top one.</summary>
+        //依次打开的窗口,Back关闭最上面的
         static readonly List<UIBehaviour> windows = new List<UIBehaviour>();
 
-        /// <summary>
-        /// Shows the panel "name" + "Panel" (made from the prefab "Prefabs/<name>Panel" with the class of that name the
-        /// first time), then calls back with its object. A window hides the window under it; a pop (ViewType.ViewPop)
-        /// shows over the windows and stays out of Back.
-        /// </summary>
+        //首次从预制体"Prefabs/<name>Panel"创建,挂上同名的类
+        //窗口会隐藏下面的窗口;弹窗(ViewPop)显示在窗口之上,不参与Back
         public static void CreatePanel(string name, LuaFunction callback = null, ViewType type = ViewType.ViewWindow)
         {
             string panelName = name + "Panel";
@@ -51,18 +47,18 @@ namespace torveNia
             }
         }
 
-        /// <summary>The panel of that object name ("BattlePanel"; "Battle" also works), or null.</summary>
+        //name为完整的物体名,如"BattlePanel"
         public static UIBehaviour GetPanel(string name)
         {
             UIBehaviour panel;
-            if (!panels.TryGetValue(name, out panel) && !panels.TryGetValue(name + "Panel", out panel))
+            if (!panels.TryGetValue(name, out panel))
             {
                 return null;
             }
             return panel;
         }
 
-        /// <summary>Hides the top window and shows the one under it; the last window stays.</summary>
+        //关闭最上面的窗口 显示下面的;最后一个窗口保留
         public static void Back()
         {
             windows.RemoveAll(w => w == null);
@@ -76,7 +72,7 @@ namespace torveNia
             windows[windows.Count - 1].gameObject.SetActive(true);
         }
 
-        /// <summary>A destroyed panel leaves the lists.</summary>
+        //面板销毁时调用
         internal static void Remove(UIBehaviour panel)
         {
             foreach (KeyValuePair<string, UIBehaviour> pair in panels)
@@ -95,7 +91,7 @@ namespace torveNia
             Type type = typeof(Panels).Assembly.GetType(panelName);
             if (type == null || !typeof(UIBehaviour).IsAssignableFrom(type))
             {
-                throw new ArgumentException("no panel class " + panelName);
+                throw new ArgumentException("面板类不存在,panelName:" + panelName);
             }
             GameObject go = UnityEngine.Object.Instantiate(Resources.Load<GameObject>("Prefabs/" + panelName));
             go.name = panelName;

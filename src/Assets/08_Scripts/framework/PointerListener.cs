@@ -1,4 +1,3 @@
-// The framework's pointer listener: the component that hands an object's pointer events to the panel's handlers.
 using UnityEngine;
 using UnityEngine.EventSystems;
 

@@ -1,4 +1,3 @@
-// The framework's resources: loads a prefab and hands it to the caller, who instantiates it.
 using System;
 using UnityEngine;
 
@@ -6,7 +5,7 @@ namespace torveNia
 {
     public static class ResManager
     {
-        /// <summary>Calls back with the prefab at path under Resources ("Map", "Roles/role").</summary>
+        //path为Resources下的路径,如"Roles/role";回调预制体本身,由调用者实例化
         public static void LoadPrefab(string path, Action<GameObject> callback)
         {
             callback(Resources.Load<GameObject>(path));

@@ -1,4 +1,3 @@
-// The framework's scroll list: fills a list with one copy of an item prefab per entry.
 using System;
 using UnityEngine;
 
@@ -6,10 +5,8 @@ namespace torveNia
 {
     public class ScrCtrl : MonoBehaviour
     {
-        /// <summary>
-        /// Shows count items, the children of the scroller's Container (this object's sibling; made from prefab where
-        /// there are fewer, named by their index), fills each with fill(item, index) and hides the ones past count.
-        /// </summary>
+        //条目为Container(本物体的兄弟节点)的子物体,不够时用prefab创建,以下标命名
+        //多出count的条目隐藏
         public void StartScrollView(GameObject prefab, int count, Action<GameObject, int> fill)
         {
             Transform content = transform.parent.Find("Container");

@@ -1,10 +1,9 @@
-// One offer of the shop, kept in the save.
 using System;
 
 [Serializable]
 public class ShopItem
 {
-    /// <summary>11: paid in gems; else in gold.</summary>
+    //11:钻石 其他:金币
     public int PriceType;
     public int Price;
     public Item ItemInfo;

@@ -1,4 +1,3 @@
-// The framework's sound: one source for the background music, one for the effects, and the sound on/off switch.
 using UnityEngine;
 
 namespace torveNia
@@ -29,7 +28,7 @@ namespace torveNia
             }
         }
 
-        /// <summary>Plays a sound effect, e.g. "Sfx/UI/强化".</summary>
+        //音效 如"Sfx/UI/强化"
         public static void Play(string path)
         {
             if (instance == null)
@@ -39,13 +38,12 @@ namespace torveNia
             instance.effects.PlayOneShot(Resources.Load<AudioClip>(path));
         }
 
-        /// <summary>The click of an ordinary button.</summary>
         public static void PlayCommonUI()
         {
             Play("Sfx/UI/按键音");
         }
 
-        /// <summary>Loops a piece of music, e.g. "Music/主界面", in place of the one playing.</summary>
+        //循环播放 如"Music/主界面",替换正在播放的
         public static void PlayBackground(string path)
         {
             if (instance == null)
@@ -65,7 +63,6 @@ namespace torveNia
             instance.background.Stop();
         }
 
-        /// <summary>Turns all sound off, or on again.</summary>
         public static void SoundsToggle()
         {
             soundsOn = !soundsOn;

@@ -1,4 +1,3 @@
-// The framework's panel base: OnAwake/OnStart, and pointer handlers joined to the objects' pointer events.
 using UnityEngine;
 
 namespace torveNia
@@ -28,25 +27,24 @@ namespace torveNia
             Panels.Remove(this);
         }
 
-        /// <summary>go's click calls handler(go); a later call replaces the handler.</summary>
+        //再次调用会替换之前的回调
         public void AddClick(GameObject go, LuaFunction handler)
         {
             PointerListener.Get(go).onClick = handler;
         }
 
-        /// <summary>A press on go calls handler(go).</summary>
         public void AddPointerDown(GameObject go, LuaFunction handler)
         {
             PointerListener.Get(go).onDown = handler;
         }
 
-        /// <summary>Each move of the pointer pressed on go calls handler(go).</summary>
+        //按下后拖动时回调
         public void AddPointerMove(GameObject go, LuaFunction handler)
         {
             PointerListener.Get(go).onMove = handler;
         }
 
-        /// <summary>The release of the pointer pressed on go calls handler with the object under the pointer.</summary>
+        //回调的参数是抬起时指针下的物体,不是go
         public void AddPointerUp(GameObject go, LuaFunction handler)
         {
             PointerListener.Get(go).onUp = handler;

@@ -1,4 +1,3 @@
-// A role on the dungeon map (the hero, a monster or a boss): its steps, its fight's animations, its death.
 using System.Collections;
 using System.Collections.Generic;
 using Spine.Unity;
@@ -17,14 +16,14 @@ namespace Sydavo.Role
         public RoleBattle roleBattle;
         public SkeletonAnimation sa;
         public bool m_attacking = false;
-        // equipped item per part ("weapon", "head", "shield"): the renderer is a stand-in
+        //各部位("weapon","head","shield")穿戴的装备id,代替换装的渲染
         public readonly Dictionary<string, int> Equipped = new Dictionary<string, int>();
 
         bool dead = false;
         bool walking = false;
         int moveDir = 0;
 
-        // the prefab set it; here: the hero has no id, bosses are the Boss table's keys (90001-90005)
+        //原本由预制体设置;这里英雄没有id,boss的id为Boss表的key(90001-90005)
         public RoleType roleType
         {
             get { return RoleID == 0 ? RoleType.Hero : (RoleID > 90000 ? RoleType.Boss : RoleType.Monster); }
@@ -66,7 +65,7 @@ namespace Sydavo.Role
             return id;
         }
 
-        // the hero steps onto this monster or boss: the fight starts
+        //英雄走到怪物或boss上 开始战斗
         public override bool OnTrigger(RoleController _rc)
         {
             if (dead)
@@ -83,7 +82,7 @@ namespace Sydavo.Role
             return false;
         }
 
-        // plays the attack; when it completes, the attacked side takes the hit (while the fight goes on)
+        //攻击动画播完后 若战斗仍在进行 被攻击方受击
         public void PlayAttack(string name)
         {
             RoleBattle rb = roleBattle;
@@ -115,7 +114,7 @@ namespace Sydavo.Role
             return dead;
         }
 
-        // called by RoleBattle.OnDie, in the middle of the fatal hit: both sides keep their targets
+        //由RoleBattle.OnDie在致命一击中调用,双方都保留target
         public void Die()
         {
             if (dead)
@@ -168,7 +167,7 @@ namespace Sydavo.Role
             }
         }
 
-        // the escape scroll: the fight ends without a winner (Battle_End with flag 1 resets the enemy)
+        //逃跑卷轴:战斗结束 不分胜负(Battle_End的flag为1时重置敌人)
         void OnEscape()
         {
             RoleController enemy = roleBattle.target;
@@ -198,7 +197,7 @@ namespace Sydavo.Role
             }
         }
 
-        // steps while the direction is held, until Level.Step refuses
+        //按住方向时一直走,直到Level.Step走不了
         IEnumerator Walk()
         {
             walking = true;

@@ -1,4 +1,3 @@
-// The kinds of role on the dungeon map.
 namespace Sydavo.Role
 {
     public enum RoleType

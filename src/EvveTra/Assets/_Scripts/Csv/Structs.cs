@@ -1,4 +1,3 @@
-// The table rows that Parser fills from Resources/JsonData/<Name>.json, with the fields the game reads.
 using System;
 using System.Collections.Generic;
 
@@ -20,9 +19,7 @@ public class BaseStructs
 
 public class EquipmentStructs : BaseStructs
 {
-    /// <summary>
-    /// every equipment whose value (tier) is one of vals and that passes the filter, in table order
-    /// </summary>
+    //value(档次)在vals中且通过filter的装备,按表中顺序
     public List<EquipmentStruct> GetEquipsByVals(List<int> vals, Func<EquipmentStruct, bool> filter)
     {
         List<EquipmentStruct> list = new List<EquipmentStruct>();
@@ -44,7 +41,7 @@ public class SuitsStructs : BaseStructs
 
 public class HeroStruct : BaseStruct
 {
-    // each [value at level 1, gain per level]; attack is [min, max, min gain, max gain]
+    //每项为[1级数值, 每级成长];attack为[最小, 最大, 最小成长, 最大成长]
     public List<double> health;
     public List<double> mana;
     public List<double> power;
@@ -70,15 +67,15 @@ public class HeroStruct : BaseStruct
 
 public class DropStruct : BaseStruct
 {
-    // chests: [equipment values, weights of quality 1..5]
+    //宝箱:[装备value, 品质1~5的权重]
     public List<List<int>> commonchest;
     public List<List<int>> goldchest;
     public List<List<int>> gemchest;
     public List<int> statue;
     public List<int> jar;
-    // elite monsters: [equipment values, weights of quality 1..5]
+    //精英怪:[装备value, 品质1~5的权重]
     public List<List<int>> elitemon;
-    // other monsters: [weights of equipment/item/material, equipment values, weights of quality 1..5, items]
+    //普通怪:[装备/道具/材料的权重, 装备value, 品质1~5的权重, 道具]
     public List<List<int>> mondrop;
 }
 
@@ -105,7 +102,7 @@ public class EquipmentStruct : BaseStruct
 
 public class EquipmentRandomStruct : BaseStruct
 {
-    // [min, max] of the effect for equipment of value 1..20
+    //value为1~20的装备 该属性的[最小, 最大]
     public List<double> e1;
     public List<double> e2;
     public List<double> e3;
@@ -167,7 +164,7 @@ public class MonsterStruct : BaseStruct
 
 public class SceneStruct : BaseStruct
 {
-    // weights of chest kinds 1..n; [monster id, weight, monster id, weight, ...]
+    //宝箱种类1~n的权重;[怪物id, 权重, 怪物id, 权重, ...]
     public List<double> casepro;
     public List<double> monspro;
 }
@@ -198,7 +195,7 @@ public class SkillStruct : BaseStruct
 
 public class StrengthenStruct : BaseStruct
 {
-    // gain at strengthen level 1..10 for equipment of value 1..20
+    //value为1~20的装备 强化1~10级的加成
     public List<double> e1;
     public List<double> e2;
     public List<double> e3;
@@ -223,7 +220,7 @@ public class StrengthenStruct : BaseStruct
 
 public class ShopStruct : BaseStruct
 {
-    // equipment ids; prices [price type, min, max]
+    //装备id;价格[价格类型, 最小, 最大]
     public List<int> e1;
     public List<int> e2;
     public List<int> e3;
@@ -258,7 +255,7 @@ public class BossStruct : BaseStruct
 
 public class TaskStruct : BaseStruct
 {
-    // km, enhance, enchant: [ids..., count]; oc, oj, os: [first floor, last floor, count]
+    //km,enhance,enchant:[id..., 数量];oc,oj,os:[起始层, 结束层, 数量]
     public List<int> km;
     public List<int> oc;
     public List<int> oj;
@@ -271,7 +268,7 @@ public class TaskStruct : BaseStruct
     public string osdes;
     public string enhancedes;
     public string enchantdes;
-    // rewards: [11, gems, 10, gold]
+    //奖励:[11, 钻石, 10, 金币]
     public List<int> kmrewards;
     public List<int> ocrewards;
     public List<int> ojrewards;
@@ -285,13 +282,13 @@ public class AchievementStruct : BaseStruct
     public string name;
     public string des;
     public int effect;
-    // [0, score, 11, gems]
+    //[0, 积分, 11, 钻石]
     public List<int> rewards;
 }
 
 public class StrCostStruct : BaseStruct
 {
-    // [price type, cost] of strengthening from level 0..9
+    //从0~9级强化的[价格类型, 花费]
     public List<int> s1;
     public List<int> s2;
     public List<int> s3;

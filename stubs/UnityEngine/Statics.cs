@@ -136,7 +136,10 @@ namespace UnityEngine
         public static void LogException(Exception exception)
         {
             Console.Error.WriteLine("Exception: " + exception.GetType().Name + ": " + exception.Message);
-            Console.Error.WriteLine(exception.StackTrace);
+            if (exception.StackTrace != null)
+            {
+                Console.Error.WriteLine(exception.StackTrace);
+            }
         }
     }
 

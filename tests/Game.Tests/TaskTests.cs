@@ -100,6 +100,16 @@ public class TaskTests : System.IDisposable
     }
 
     [Fact]
+    public void AfterASceneReloadAKillCountsOnce()
+    {
+        UnityEngine.Engine.Reset();
+        Program.Start();
+        play.Logon();
+        EventKit.Broadcast("Kill_One_Monster", 11001);
+        Assert.Equal(1, Data.GetAchievementInfo("24").count);
+    }
+
+    [Fact]
     public void SmithyGoldAndPowerFinishTheirAchievements()
     {
         EventKit.Broadcast<int, int>("Strong_One_Equipment", 3100, 3);

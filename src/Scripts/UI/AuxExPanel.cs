@@ -157,6 +157,22 @@ public class AuxExPanel : UIBehaviour
         EventKit.Unsubscribe("View_Task_Achievement", OnHandleViewAchievementAndTask);
         EventKit.Unsubscribe("Open_Charge", OnHandleOpenCharge);
         EventKit.Unsubscribe<bool>("Loading", OnToggleWait);
+        EventKit.Unsubscribe<int>("Level_Up", OnHandleLevelUp);
+        EventKit.Unsubscribe<int>("Gold_Add", OnHandleGoldUp);
+        EventKit.Unsubscribe<int>("Open_One_Box", OnHandleOpenOneBox);
+        EventKit.Unsubscribe<int>("Kill_One_Monster", OnHandleKillOneMonster);
+        EventKit.Unsubscribe("Open_One_Jar", OnHandleOpenOneJar);
+        EventKit.Unsubscribe("Open_One_Statue", OnHandleOpenOneStatue);
+        EventKit.Unsubscribe("Pick_One_Purse", OnHandlePickOnePurse);
+        EventKit.Unsubscribe("Through_One_Scene", OnHandleThroughOneScene);
+        EventKit.Unsubscribe<double>("Change_Power", OnHandleChangePower);
+        EventKit.Unsubscribe<int>("Get_One_Equipment", OnHandleGetOneEquipment);
+        EventKit.Unsubscribe<int, int>("Strong_One_Equipment", OnHandleStrongOneEquipment);
+        EventKit.Unsubscribe<int>("Enchant_One", OnHandleEnchantOne);
+        EventKit.Unsubscribe("Deft_One", OnHandleDeftOne);
+        EventKit.Unsubscribe("Hero_Die", OnHandleHeroDie);
+        EventKit.Unsubscribe<int>("Use_One_Props", OnHandleUseOneProps);
+        EventKit.Unsubscribe<int>("Kill_One_Boss", OnHandleKillOneBoss);
     }
 
     public override void OnStart()

@@ -1117,11 +1117,6 @@ public class AuxExPanel : UIBehaviour
                     continue;
                 }
 
-                if (!sendEvent)
-                {
-                    sendEvent = true;
-                }
-
                 TaskStruct ts = Parser.GetTask("" + info.key);
                 int curFloor = GameData.Instance().Floor;
 
@@ -1166,17 +1161,16 @@ public class AuxExPanel : UIBehaviour
                     continue;
                 }
 
-                if (!sendEvent)
-                {
-                    sendEvent = true;
-                }
-
                 TaskStruct ts = Parser.GetTask("" + info.key);
                 int curFloor = GameData.Instance().Floor;
 
                 if (curFloor >= ts.os[0] && curFloor <= ts.os[1])
                 {
                     info.count += 1;
+                    if (!sendEvent)
+                    {
+                        sendEvent = true;
+                    }
 
                     if (info.count == ts.os[ts.os.Count - 1])
                     {

@@ -306,6 +306,11 @@ namespace Sydavo.Game
 			Brush tileBrush2 = mBrushes.Lookup(WallName + "2").Brush;
 
 			int floor = GameData.Instance().Floor;
+			//销毁上一层的地板网格
+			if (mf != null)
+			{
+				UnityEngine.Object.Destroy(mf.sharedMesh);
+			}
 			//地板
 			mf = transform.Find("Inner").gameObject.GetComponent<UnityEngine.MeshFilter>();
 			UnityEngine.Mesh mesh = new UnityEngine.Mesh();
@@ -857,6 +862,14 @@ namespace Sydavo.Game
 								{
 									AddObject(obstacle_index, Row, Column, o);
 								}
+							}
+							if ((Row + Column) % 2 == 0)
+							{
+								tileBrush1.PaintTile(map, Column, Row);
+							}
+							else
+							{
+								tileBrush2.PaintTile(map, Column, Row);
 							}
 							break;
 						case ObjectType.Item:

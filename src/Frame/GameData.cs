@@ -55,7 +55,7 @@ public class GameData
             }
             return _map;
         }
-        set { _map = value; }
+        set { _map = value; mapBuffer = null; }
     }
     public string mapBuffer;
     
@@ -197,7 +197,7 @@ public class GameData
             using (FileStream stream = new FileStream(path, FileMode.OpenOrCreate, FileAccess.Write, FileShare.Write))
             {
                 //序列化buffer
-                if (_map!=null)
+                if (Map!=null)
                 {
                     using (MemoryStream ms = new MemoryStream())
                     {

@@ -2,6 +2,7 @@ using System.IO;
 using System.Linq;
 using Karcero.Engine;
 using Karcero.Engine.Models;
+using UnityEngine;
 using Xunit;
 
 /// <summary>The data layer: the tables, a new game, the bag, experience, equipment and the save.</summary>
@@ -122,5 +123,20 @@ public class DataTests : System.IDisposable
         Assert.Equal(map.Width, Data.Map.Width);
         Assert.Equal(map.GetAllCells().Select(c => c.Terrain), Data.Map.GetAllCells().Select(c => c.Terrain));
         Assert.True(Data.Map.GetCell(3, 3).Broken);
+    }
+
+    [Fact]
+    public void QuittingOnTheLogonScreenKeepsTheDungeonToResume()
+    {
+        play.Enter();
+        for (int i = 0; i < 2; i++)             // quit inside, then quit on the logon screen
+        {
+            Engine.Quit();
+            Engine.Reset();
+            EventKit.Clear();
+            Program.Start();
+        }
+        play.Logon();
+        Assert.True(Play.At("UI/Canvas/AuxExPanel/firsttip").activeSelf);
     }
 }

@@ -154,7 +154,7 @@ public class GameData
         }
         catch (Exception e)
         {
-            UnityEngine.Debug.LogErrorFormat("数据{0}错误:"+e, path);
+            UnityEngine.Debug.LogErrorFormat("数据{0}错误:{1}", path, e);
         }
         
         //已经没有存档

@@ -139,4 +139,15 @@ public class DataTests : System.IDisposable
         play.Logon();
         Assert.True(Play.At("UI/Canvas/AuxExPanel/firsttip").activeSelf);
     }
+
+    [Fact]
+    public void ADamagedSaveStartsANewGame()
+    {
+        File.WriteAllText(Path.Combine(play.SaveDir, "save.data"), "{\"Gem\": {}}");
+        Engine.Reset();
+        EventKit.Clear();
+        Program.Start();
+        play.Logon();
+        Assert.Equal("200", Play.TextAt("UI/Canvas/MainPanel/bottom/gembg/num"));
+    }
 }

@@ -150,4 +150,16 @@ public class DataTests : System.IDisposable
         play.Logon();
         Assert.Equal("200", Play.TextAt("UI/Canvas/MainPanel/bottom/gembg/num"));
     }
+
+    [Fact]
+    public void AHelmetsFightScoreCountsItsLifeAndArmor()
+    {
+        play.Logon();
+        Data.Items.Clear();
+        Data.AddToBag(3002);                    // 新手头盔: life 15, armor 3, no effects
+        play.Click("UI/Canvas/MainPanel/bottom/headbg");
+        play.Frames(0.2f);
+        play.Click("UI/Canvas/CharacterPanel/装备/背包/grid/格子/背包物品");
+        Assert.Equal("30", Play.TextAt("UI/Canvas/CharacterPanel/装备/人物/详情/战力/num"));
+    }
 }

@@ -434,12 +434,12 @@ public class EquipItem : Item
         {
             switch (Origins[i].ID)
             {
-                case 5:
+                case 24:
                     {
                         this.Fighting += Origins[i].Value;
                         break;
                     }
-                case 6:
+                case 25:
                     {
                         this.Fighting += Origins[i].Value * 5;
                         break;

@@ -692,6 +692,7 @@ public class EquipItem : Item
         if (dd == null)
         {
             Debug.LogErrorFormat("无法查找到装备{0}的属性.", ID);
+            return false;
         }
         int quality = dd.value;
         int erID = GameUtil.Random(1, 23);

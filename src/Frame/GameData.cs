@@ -55,7 +55,7 @@ public class GameData
             }
             return _map;
         }
-        set { _map = value; }
+        set { _map = value; mapBuffer = null; }
     }
     public string mapBuffer;
     
@@ -154,7 +154,7 @@ public class GameData
         }
         catch (Exception e)
         {
-            UnityEngine.Debug.LogErrorFormat("数据{0}错误:"+e, path);
+            UnityEngine.Debug.LogErrorFormat("数据{0}错误:{1}", path, e);
         }
         
         //已经没有存档
@@ -197,7 +197,7 @@ public class GameData
             using (FileStream stream = new FileStream(path, FileMode.OpenOrCreate, FileAccess.Write, FileShare.Write))
             {
                 //序列化buffer
-                if (_map!=null)
+                if (Map!=null)
                 {
                     using (MemoryStream ms = new MemoryStream())
                     {

@@ -2,6 +2,7 @@ using System.IO;
 using System.Linq;
 using Karcero.Engine;
 using Karcero.Engine.Models;
+using UnityEngine;
 using Xunit;
 
 /// <summary>The data layer: the tables, a new game, the bag, experience, equipment and the save.</summary>
@@ -122,5 +123,43 @@ public class DataTests : System.IDisposable
         Assert.Equal(map.Width, Data.Map.Width);
         Assert.Equal(map.GetAllCells().Select(c => c.Terrain), Data.Map.GetAllCells().Select(c => c.Terrain));
         Assert.True(Data.Map.GetCell(3, 3).Broken);
+    }
+
+    [Fact]
+    public void QuittingOnTheLogonScreenKeepsTheDungeonToResume()
+    {
+        play.Enter();
+        for (int i = 0; i < 2; i++)             // quit inside, then quit on the logon screen
+        {
+            Engine.Quit();
+            Engine.Reset();
+            EventKit.Clear();
+            Program.Start();
+        }
+        play.Logon();
+        Assert.True(Play.At("UI/Canvas/AuxExPanel/firsttip").activeSelf);
+    }
+
+    [Fact]
+    public void ADamagedSaveStartsANewGame()
+    {
+        File.WriteAllText(Path.Combine(play.SaveDir, "save.data"), "{\"Gem\": {}}");
+        Engine.Reset();
+        EventKit.Clear();
+        Program.Start();
+        play.Logon();
+        Assert.Equal("200", Play.TextAt("UI/Canvas/MainPanel/bottom/gembg/num"));
+    }
+
+    [Fact]
+    public void AHelmetsFightScoreCountsItsLifeAndArmor()
+    {
+        play.Logon();
+        Data.Items.Clear();
+        Data.AddToBag(3002);                    // 新手头盔: life 15, armor 3, no effects
+        play.Click("UI/Canvas/MainPanel/bottom/headbg");
+        play.Frames(0.2f);
+        play.Click("UI/Canvas/CharacterPanel/装备/背包/grid/格子/背包物品");
+        Assert.Equal("30", Play.TextAt("UI/Canvas/CharacterPanel/装备/人物/详情/战力/num"));
     }
 }

@@ -434,12 +434,12 @@ public class EquipItem : Item
         {
             switch (Origins[i].ID)
             {
-                case 5:
+                case 24:
                     {
                         this.Fighting += Origins[i].Value;
                         break;
                     }
-                case 6:
+                case 25:
                     {
                         this.Fighting += Origins[i].Value * 5;
                         break;
@@ -692,6 +692,7 @@ public class EquipItem : Item
         if (dd == null)
         {
             Debug.LogErrorFormat("无法查找到装备{0}的属性.", ID);
+            return false;
         }
         int quality = dd.value;
         int erID = GameUtil.Random(1, 23);

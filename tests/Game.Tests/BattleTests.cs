@@ -88,6 +88,20 @@ public class BattleTests : System.IDisposable
         Assert.InRange(Rd.CurLife, 5000 - hits[1] * (ms.attack[1] + 10), 5000 - hits[1] * ms.attack[0] / 2);
     }
 
+    [Fact]
+    public void AfterAHitchTheFightGoesOnAtItsSpeed()
+    {
+        RoleController m = Enter();
+        Stats(10);
+        Life(m, 1000);
+        StepRight();
+        int hits = 0;
+        EventKit.Subscribe<HitInfo>("Hurt_Life_Num", h => hits += h.attacker == Level.Main.roleBattle ? 1 : 0);
+        Engine.RunFrame(3f);
+        play.Frames(3f);
+        Assert.Equal(3, hits);
+    }
+
     static int Bag() => Data.Items.Sum(it => it.StackSize);
 
     [Fact]

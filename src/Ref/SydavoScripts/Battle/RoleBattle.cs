@@ -243,7 +243,7 @@ namespace Sydavo.Role
                         break;
                 }
 
-                attackTime = attackTime + intervalTime - delta;
+                attackTime = UnityEngine.Time.time + intervalTime;
             }
         }
 

@@ -561,6 +561,23 @@ public class BattleTests : System.IDisposable
     }
 
     [Fact]
+    public void CrabEveryFourthAttackHitsHalfAgainAsHard()
+    {
+        Set(Parser.GetBoss("90001").attack, 0, 100);
+        Set(Parser.GetBoss("90001").attack, 1, 100);
+        Against(90001);
+        Rd.Life = Rd.CurLife = 10000;
+        Rd.Armor = Rd.Dodge = 0;
+        List<double> harms = new List<double>();
+        EventKit.Subscribe<HitInfo>("Hurt_Life_Num", h => harms.Add(h.harm));
+        for (int i = 0; i < 4; i++)
+        {
+            hero.OnRoleHited();
+        }
+        Assert.Equal(new List<double> { 100, 100, 100, 150 }, harms);
+    }
+
+    [Fact]
     public void GoddessEveryFifthAttackCastsHarmPerSecondThatDoesNotHurt()
     {
         RoleBattle goddess = Against(90002);

@@ -773,6 +773,8 @@ namespace Sydavo.Role
                     break;
             }
 
+            arg.harm += decreaseProbabilityOfHero;
+
             return arg;
         }
 

@@ -197,6 +197,21 @@ public class BattleTests : System.IDisposable
     }
 
     [Fact]
+    public void TheTownScrollIsSpentOnlyWhenTheReturnIsConfirmed()
+    {
+        Data.AddToBag(54);
+        Enter();
+        const string Scroll = BP + "allprops/bottom_props/props/content/54/tu", Box = "UI/Canvas/AuxExPanel/msgbox/dialog/";
+        play.Click(Scroll);
+        play.Click(Box + "no");
+        Assert.Equal(1, Data.GetItemCount(54));
+        play.Click(Scroll);
+        play.Click(Box + "ok");
+        Assert.Equal(0, Data.GetItemCount(54));
+        Assert.True(Play.At("UI/Canvas/MainPanel").activeInHierarchy);
+    }
+
+    [Fact]
     public void DeathDialogRevivesFor150GemsAndEndsTheFightElseOpensTheGemPurchase()
     {
         RoleController m = Enter();

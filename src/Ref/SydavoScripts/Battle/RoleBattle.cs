@@ -1620,13 +1620,15 @@ namespace Sydavo.Role
                 case 54:
                     AuxExPanel.me.Msgbox("是否确定回城?", "确定", "取消", () => {
 
+                        GameData.Instance().DeductFromBag(key);
+                        EventKit.Broadcast("Use_One_Props", itemid);
                         EventKit.Broadcast("hero exit", 1);
                     }, () => {
                     });
                     break;
             }
 
-            if (itemid != 51)
+            if (itemid != 51 && itemid != 54)
             {
                 GameData.Instance().DeductFromBag(key);
                 EventKit.Broadcast("Use_One_Props", itemid);

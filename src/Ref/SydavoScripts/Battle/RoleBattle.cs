@@ -298,6 +298,8 @@ namespace Sydavo.Role
             double addPoison = 0;
 
             bool isCritical = false;
+            //技能id在结算后清空,冷血按此判断是否普通攻击
+            bool isSkill = !string.IsNullOrEmpty(heroSkillId);
             int criticalNum = 2;
             double rate = UnityEngine.Random.Range(0f, 100f);
             if (rate <= rd.Critical)
@@ -605,7 +607,7 @@ namespace Sydavo.Role
    
                 int lengxueKey = 15;
 
-                if (rd.IsSkillOnRole(lengxueKey)&&string.IsNullOrEmpty(heroSkillId)&& target.roleType == RoleType.Monster)
+                if (rd.IsSkillOnRole(lengxueKey)&&!isSkill&& target.roleType == RoleType.Monster)
                 {
                     int ran = UnityEngine.Random.Range(0, 100);
                     SkillStruct slengxue = Parser.GetSkill(lengxueKey.ToString());

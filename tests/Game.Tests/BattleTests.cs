@@ -512,14 +512,14 @@ public class BattleTests : System.IDisposable
         Assert.Equal(60 / 1.1, hit.harm, 6);
         Assert.Equal(550 - lost, Rd.CurLife, 6);
         Assert.Equal(410 - lost, m.health, 6);
-        // the energy shield takes whole hits while it lasts; the hit that breaks it goes through and the power boost ends
+        // the energy shield takes whole hits while it lasts; the hit that breaks it goes through beyond what is left of it and the power boost ends
         Rd.Power = 24;
         hero.powerHuDun = 100;
         hero.OnRoleHited();
         Assert.Equal(600 - lost, Rd.CurLife, 6);
         Assert.Equal(100 - lost, hero.powerHuDun, 6);
         hero.OnRoleHited();
-        Assert.Equal(650 - 2 * lost, Rd.CurLife, 6);
+        Assert.Equal(650 - lost - (lost - (100 - lost)), Rd.CurLife, 6);
         Assert.Equal(0, hero.powerHuDun);
         Assert.Equal(20, Rd.Power, 6);
     }

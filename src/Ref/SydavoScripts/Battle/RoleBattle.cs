@@ -1086,6 +1086,13 @@ namespace Sydavo.Role
                                 }
                                 else
                                 {
+                                    //护盾破碎,只承受超出护盾的部分
+                                    double rate = -cutNum / needFilter;
+                                    harmNum *= rate;
+                                    fireNum *= rate;
+                                    coldNum *= rate;
+                                    lightNum *= rate;
+                                    poisonNum *= rate;
                                     powerHuDun = 0;
                                 }
                             }

@@ -26,6 +26,8 @@ namespace Sydavo.Role
 
         public int bossAttackNum = 0;
         public int bossRepeatNum = 0;
+        //第几场战斗,旧战斗的每秒伤害协程据此退出
+        private int battleNum = 0;
 
         public bool isCostBlue = true;
 
@@ -156,6 +158,7 @@ namespace Sydavo.Role
         public void StartBattle(RoleController target)
         {
             InitBattle();
+            battleNum++;
 
             this.target = target;
             isStartBattle = true;
@@ -1223,6 +1226,7 @@ namespace Sydavo.Role
         IEnumerator HurtPerSecondOnMonsterAndBoss()
         {
             UnityEngine.WaitForSeconds wWaitForSeconds = new WaitForSeconds(1);
+            int tBattleNum = battleNum;
 
             while (true)
             {
@@ -1231,7 +1235,7 @@ namespace Sydavo.Role
 
                 yield return wWaitForSeconds;
               
-                    if (!isStartBattle)
+                    if (!isStartBattle || tBattleNum != battleNum)
                         yield break;
 
                     if (heroHurtPerSec > 0)
@@ -1475,6 +1479,7 @@ namespace Sydavo.Role
         IEnumerator HurtPerSecondOnHero()
         {
             UnityEngine.WaitForSeconds wWaitForSeconds = new WaitForSeconds(1);
+            int tBattleNum = battleNum;
 
             while (true)
             {
@@ -1483,7 +1488,7 @@ namespace Sydavo.Role
 
                 yield return wWaitForSeconds;
 
-                if (!isStartBattle)
+                if (!isStartBattle || tBattleNum != battleNum)
                     yield break;
 
                 if (bossHurtPerSec > 0)

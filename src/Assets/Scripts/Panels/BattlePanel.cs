@@ -1318,11 +1318,11 @@ public class BattlePanel : UIBehaviour
             gold = boss.gold.ToString();
             exp = boss.exp.ToString();
             attack = string.Format("{0}-{1}", boss.attack[0], boss.attack[1]);
-            if (boss.speed.Equals(1.4))
+            if (boss.speed > 1.25)
             {
                 speed = "慢速";
             }
-            else if (boss.speed.Equals(0.6))
+            else if (boss.speed <= 1)
             {
                 speed = "快速";
             }

@@ -88,6 +88,20 @@ public class BattleTests : System.IDisposable
         Assert.InRange(Rd.CurLife, 5000 - hits[1] * (ms.attack[1] + 10), 5000 - hits[1] * ms.attack[0] / 2);
     }
 
+    [Fact]
+    public void AfterAHitchTheFightGoesOnAtItsSpeed()
+    {
+        RoleController m = Enter();
+        Stats(10);
+        Life(m, 1000);
+        StepRight();
+        int hits = 0;
+        EventKit.Subscribe<HitInfo>("Hurt_Life_Num", h => hits += h.attacker == Level.Main.roleBattle ? 1 : 0);
+        Engine.RunFrame(3f);
+        play.Frames(3f);
+        Assert.Equal(3, hits);
+    }
+
     static int Bag() => Data.Items.Sum(it => it.StackSize);
 
     [Fact]
@@ -180,6 +194,21 @@ public class BattleTests : System.IDisposable
         Assert.False(Level.Main.m_attacking);
         Assert.Equal(0, Data.GetItemCount(53));
         Assert.Equal(0, Data.GetItemCount(31));
+    }
+
+    [Fact]
+    public void TheTownScrollIsSpentOnlyWhenTheReturnIsConfirmed()
+    {
+        Data.AddToBag(54);
+        Enter();
+        const string Scroll = BP + "allprops/bottom_props/props/content/54/tu", Box = "UI/Canvas/AuxExPanel/msgbox/dialog/";
+        play.Click(Scroll);
+        play.Click(Box + "no");
+        Assert.Equal(1, Data.GetItemCount(54));
+        play.Click(Scroll);
+        play.Click(Box + "ok");
+        Assert.Equal(0, Data.GetItemCount(54));
+        Assert.True(Play.At("UI/Canvas/MainPanel").activeInHierarchy);
     }
 
     [Fact]
@@ -483,14 +512,14 @@ public class BattleTests : System.IDisposable
         Assert.Equal(60 / 1.1, hit.harm, 6);
         Assert.Equal(550 - lost, Rd.CurLife, 6);
         Assert.Equal(410 - lost, m.health, 6);
-        // the energy shield takes whole hits while it lasts; the hit that breaks it goes through and the power boost ends
+        // the energy shield takes whole hits while it lasts; the hit that breaks it goes through beyond what is left of it and the power boost ends
         Rd.Power = 24;
         hero.powerHuDun = 100;
         hero.OnRoleHited();
         Assert.Equal(600 - lost, Rd.CurLife, 6);
         Assert.Equal(100 - lost, hero.powerHuDun, 6);
         hero.OnRoleHited();
-        Assert.Equal(650 - 2 * lost, Rd.CurLife, 6);
+        Assert.Equal(650 - lost - (lost - (100 - lost)), Rd.CurLife, 6);
         Assert.Equal(0, hero.powerHuDun);
         Assert.Equal(20, Rd.Power, 6);
     }
@@ -544,6 +573,23 @@ public class BattleTests : System.IDisposable
         Assert.Equal(200, BossAttack(puppet).fire);
         Assert.Equal(16300, puppet.health);
         Assert.Equal("attack_1", puppet.attackName);
+    }
+
+    [Fact]
+    public void CrabEveryFourthAttackHitsHalfAgainAsHard()
+    {
+        Set(Parser.GetBoss("90001").attack, 0, 100);
+        Set(Parser.GetBoss("90001").attack, 1, 100);
+        Against(90001);
+        Rd.Life = Rd.CurLife = 10000;
+        Rd.Armor = Rd.Dodge = 0;
+        List<double> harms = new List<double>();
+        EventKit.Subscribe<HitInfo>("Hurt_Life_Num", h => harms.Add(h.harm));
+        for (int i = 0; i < 4; i++)
+        {
+            hero.OnRoleHited();
+        }
+        Assert.Equal(new List<double> { 100, 100, 100, 150 }, harms);
     }
 
     [Fact]

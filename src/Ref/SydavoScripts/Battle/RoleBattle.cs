@@ -26,6 +26,8 @@ namespace Sydavo.Role
 
         public int bossAttackNum = 0;
         public int bossRepeatNum = 0;
+        //第几场战斗,旧战斗的每秒伤害协程据此退出
+        private int battleNum = 0;
 
         public bool isCostBlue = true;
 
@@ -156,6 +158,7 @@ namespace Sydavo.Role
         public void StartBattle(RoleController target)
         {
             InitBattle();
+            battleNum++;
 
             this.target = target;
             isStartBattle = true;
@@ -243,7 +246,7 @@ namespace Sydavo.Role
                         break;
                 }
 
-                attackTime = attackTime + intervalTime - delta;
+                attackTime = UnityEngine.Time.time + intervalTime;
             }
         }
 
@@ -298,6 +301,8 @@ namespace Sydavo.Role
             double addPoison = 0;
 
             bool isCritical = false;
+            //技能id在结算后清空,冷血按此判断是否普通攻击
+            bool isSkill = !string.IsNullOrEmpty(heroSkillId);
             int criticalNum = 2;
             double rate = UnityEngine.Random.Range(0f, 100f);
             if (rate <= rd.Critical)
@@ -605,7 +610,7 @@ namespace Sydavo.Role
    
                 int lengxueKey = 15;
 
-                if (rd.IsSkillOnRole(lengxueKey)&&string.IsNullOrEmpty(heroSkillId)&& target.roleType == RoleType.Monster)
+                if (rd.IsSkillOnRole(lengxueKey)&&!isSkill&& target.roleType == RoleType.Monster)
                 {
                     int ran = UnityEngine.Random.Range(0, 100);
                     SkillStruct slengxue = Parser.GetSkill(lengxueKey.ToString());
@@ -772,6 +777,8 @@ namespace Sydavo.Role
                     }
                     break;
             }
+
+            arg.harm += decreaseProbabilityOfHero;
 
             return arg;
         }
@@ -1082,6 +1089,13 @@ namespace Sydavo.Role
                                 }
                                 else
                                 {
+                                    //护盾破碎,只承受超出护盾的部分
+                                    double rate = -cutNum / needFilter;
+                                    harmNum *= rate;
+                                    fireNum *= rate;
+                                    coldNum *= rate;
+                                    lightNum *= rate;
+                                    poisonNum *= rate;
                                     powerHuDun = 0;
                                 }
                             }
@@ -1212,6 +1226,7 @@ namespace Sydavo.Role
         IEnumerator HurtPerSecondOnMonsterAndBoss()
         {
             UnityEngine.WaitForSeconds wWaitForSeconds = new WaitForSeconds(1);
+            int tBattleNum = battleNum;
 
             while (true)
             {
@@ -1220,7 +1235,7 @@ namespace Sydavo.Role
 
                 yield return wWaitForSeconds;
               
-                    if (!isStartBattle)
+                    if (!isStartBattle || tBattleNum != battleNum)
                         yield break;
 
                     if (heroHurtPerSec > 0)
@@ -1464,6 +1479,7 @@ namespace Sydavo.Role
         IEnumerator HurtPerSecondOnHero()
         {
             UnityEngine.WaitForSeconds wWaitForSeconds = new WaitForSeconds(1);
+            int tBattleNum = battleNum;
 
             while (true)
             {
@@ -1472,7 +1488,7 @@ namespace Sydavo.Role
 
                 yield return wWaitForSeconds;
 
-                if (!isStartBattle)
+                if (!isStartBattle || tBattleNum != battleNum)
                     yield break;
 
                 if (bossHurtPerSec > 0)
@@ -1618,13 +1634,15 @@ namespace Sydavo.Role
                 case 54:
                     AuxExPanel.me.Msgbox("是否确定回城?", "确定", "取消", () => {
 
+                        GameData.Instance().DeductFromBag(key);
+                        EventKit.Broadcast("Use_One_Props", itemid);
                         EventKit.Broadcast("hero exit", 1);
                     }, () => {
                     });
                     break;
             }
 
-            if (itemid != 51)
+            if (itemid != 51 && itemid != 54)
             {
                 GameData.Instance().DeductFromBag(key);
                 EventKit.Broadcast("Use_One_Props", itemid);

@@ -238,7 +238,6 @@ public class MainPanel : UIBehaviour
     void OnClickDuanZaoFang(GameObject go)
     {
         SoundManager.PlayCommonUI();
-        torveNia.GameUtil.ShowRewardedAd();
         ShopPanel.FrameType = 2;
         Panels.CreatePanel("Shop", null);
     }

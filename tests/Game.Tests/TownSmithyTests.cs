@@ -62,6 +62,29 @@ public class TownSmithyTests
     }
 
     [Fact]
+    public void RerollAfterAnotherItemLeavesNoRowOfItsEffectsToPick()
+    {
+        using (var play = new Play())
+        {
+            play.Logon();
+            GameData d = GameData.Instance();
+            EquipItem sword = (EquipItem)d.Items[0];           // one effect, and an enchanted one
+            sword.Effects.Add(new EquipProp { ID = 5, Value = 9, Imbued = true });
+            d.Items.Insert(0, EquipItem.CreateEquip(10141));    // three effects
+            play.Click("UI/Canvas/MainPanel/bg/duanzaofang");
+            play.Click(P + "背包/底/1");
+            play.Click(P + "铁匠铺/标签_2_1");
+            play.Drag(Bag0, P + "铁匠铺/洗练");
+            play.Drag(Bag1, P + "铁匠铺/洗练");
+
+            play.Click(P + "铁匠铺/洗练/洗练属性_2");
+            play.Click(P + "铁匠铺/洗练/按钮");                  // row 2 is left over from the first item
+            Assert.Equal(200, d.Gem);
+            Assert.Equal(0, sword.XilianCount);
+        }
+    }
+
+    [Fact]
     public void StrongRiskFallsWithLevelAndValueGapAndDecidesTheOutcome()
     {
         using (var play = new Play())

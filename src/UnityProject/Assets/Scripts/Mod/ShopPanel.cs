@@ -1098,7 +1098,7 @@ public class ShopPanel : UIBehaviour
                     }
                 }
 
-                for (int i = itemInfo.Effects.Count + 1; i <= 3; i++)
+                for (int i = equipEffectCount + 1; i <= 3; i++)
                 {
                     Transform ft = bg.Find("洗练属性_" + i.ToString());
                     ft.GetChild(0).gameObject.SetActive(false);

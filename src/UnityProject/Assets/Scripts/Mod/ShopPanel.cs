@@ -825,7 +825,7 @@ public class ShopPanel : UIBehaviour
         int itemId = 0;
         EquipItem itemInfo = null;
 
-        if (ViewCharacterEquip)
+        if (FumoCharacter)
         {
             itemInfo = data.Data.Equips[FumoIndex];
             itemId = itemInfo.ID;

@@ -280,15 +280,11 @@ public class ShopPanel : UIBehaviour
     {
         if (shopTr.gameObject.activeSelf)
         {
-            GameData data = GameData.Instance();
-            if (data.OnlineTime < ShopFreshTime)
+            int t = (int)Time.realtimeSinceStartup - ShopRTime;
+            if (t > 0)
             {
-                int t = (int)Time.realtimeSinceStartup - ShopRTime;
-                if (t > 0)
-                {
-                    ShopRTime = (int)Time.realtimeSinceStartup;
-                    ShopRTimeRefresh();
-                }
+                ShopRTime = (int)Time.realtimeSinceStartup;
+                ShopRTimeRefresh();
             }
         }
     }

@@ -937,7 +937,7 @@ public class CharacterPanel : UIBehaviour
 
 		if (tran.childCount > 3)//人物装备上的物品
 		{
-			tran.GetChild(2).gameObject.SetActive(false);
+			tran.GetChild(3).gameObject.SetActive(false);
 
 			GameData gd = GameData.Instance();
 

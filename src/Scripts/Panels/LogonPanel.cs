@@ -58,9 +58,9 @@ public class LogonPanel : UIBehaviour
     {
         SoundManager.StopBackground();
         EventKit.Unsubscribe("Logon_Success", SetPlayShow);
-        DOTween.Kill(xiangZaiTween);
-        DOTween.Kill(huoXiTween);
-        DOTween.Kill(geBuLinTween);
+        DOTween.Kill(xiangZaiTr);
+        DOTween.Kill(huoXiTr);
+        DOTween.Kill(geBuLinTr);
     }
 
     void InitMonster()

@@ -280,15 +280,11 @@ public class ShopPanel : UIBehaviour
     {
         if (shopTr.gameObject.activeSelf)
         {
-            GameData data = GameData.Instance();
-            if (data.OnlineTime < ShopFreshTime)
+            int t = (int)Time.realtimeSinceStartup - ShopRTime;
+            if (t > 0)
             {
-                int t = (int)Time.realtimeSinceStartup - ShopRTime;
-                if (t > 0)
-                {
-                    ShopRTime = (int)Time.realtimeSinceStartup;
-                    ShopRTimeRefresh();
-                }
+                ShopRTime = (int)Time.realtimeSinceStartup;
+                ShopRTimeRefresh();
             }
         }
     }
@@ -825,7 +821,7 @@ public class ShopPanel : UIBehaviour
         int itemId = 0;
         EquipItem itemInfo = null;
 
-        if (ViewCharacterEquip)
+        if (FumoCharacter)
         {
             itemInfo = data.Data.Equips[FumoIndex];
             itemId = itemInfo.ID;
@@ -1098,7 +1094,7 @@ public class ShopPanel : UIBehaviour
                     }
                 }
 
-                for (int i = itemInfo.Effects.Count + 1; i <= 3; i++)
+                for (int i = equipEffectCount + 1; i <= 3; i++)
                 {
                     Transform ft = bg.Find("洗练属性_" + i.ToString());
                     ft.GetChild(0).gameObject.SetActive(false);

@@ -129,13 +129,8 @@ public class DataTests : System.IDisposable
     public void QuittingOnTheLogonScreenKeepsTheDungeonToResume()
     {
         play.Enter();
-        for (int i = 0; i < 2; i++)             // quit inside, then quit on the logon screen
-        {
-            Engine.Quit();
-            Engine.Reset();
-            EventKit.Clear();
-            Program.Start();
-        }
+        play.Restart();                         // quit inside
+        play.Restart();                         // then quit on the logon screen
         play.Logon();
         Assert.True(Play.At("UI/Canvas/AuxExPanel/firsttip").activeSelf);
     }

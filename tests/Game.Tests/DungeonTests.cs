@@ -315,10 +315,7 @@ public class DungeonTests : System.IDisposable
         Map<Cell> map = Play.Picture("      ", " U... ", " ...D ", "      ");
         play.Enter(map);
         Walk(Right);
-        Engine.Quit();
-        Engine.Reset();
-        EventKit.Clear();
-        Program.Start();
+        play.Restart();
         play.Logon();
         Assert.True(Play.At("UI/Canvas/AuxExPanel/firsttip").activeSelf);
         play.Click("UI/Canvas/AuxExPanel/firsttip/dialog/ok");

@@ -69,6 +69,15 @@ public class Play : IDisposable
         }
     }
 
+    /// <summary>Quits the game, which saves, and starts it again as the player does.</summary>
+    public void Restart()
+    {
+        Engine.Quit();
+        Engine.Reset();
+        EventKit.Clear();
+        Program.Start();
+    }
+
     /// <summary>Logon, then the main screen.</summary>
     public void Logon()
     {

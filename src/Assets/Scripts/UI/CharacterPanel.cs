@@ -493,9 +493,7 @@ public class CharacterPanel : UIBehaviour
 		
 		if (master == null)
 		{
-			string str = string.Format("{0}资源模型不存在,暂时用哥布林代替", ms.model);
-
-			Debug.LogError(str);
+			Debug.LogError(string.Format("{0}资源模型不存在,暂时用哥布林代替", ms.model));
 
 			master = Resources.Load<GameObject>("Roles/哥布林");
 		}
@@ -1433,9 +1431,7 @@ public class CharacterPanel : UIBehaviour
 		{
 			type = 2;
 
-			Item tempItem = gData.Items[int.Parse(tr.GetChild(0).name)];
-			
-			equipId =  tempItem.ID;
+			equipId =  gData.Items[int.Parse(tr.GetChild(0).name)].ID;
 
 			ei = gData.Items[int.Parse(tr.GetChild(0).name)] as EquipItem;
 		}

@@ -136,8 +136,8 @@ public class MainPanel : UIBehaviour
 
         for (int i = 0; i < clouds.Length; i++)
         {
-            float offy = -speeds[i] * Time.deltaTime;
-            float x = clouds[i].localPosition.x + offy;
+            float offx = -speeds[i] * Time.deltaTime;
+            float x = clouds[i].localPosition.x + offx;
             x = x < limitX[0] ? limitX[1] : x;
             clouds[i].localPosition = new Vector3(x, clouds[i].localPosition.y, clouds[i].localPosition.z);
         }

@@ -147,8 +147,7 @@ public class MainPanel : UIBehaviour
     {
         for (int i = 0; i < speeds.Length; i++)
         {
-            float cursp = Random.Range(20, 40.0f);
-            speeds[i] = cursp;
+            speeds[i] = Random.Range(20, 40.0f);
         }
     }
 

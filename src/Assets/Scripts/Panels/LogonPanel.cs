@@ -82,11 +82,11 @@ public class LogonPanel : UIBehaviour
         Vector3[] path = { point1, point2 };
 
         float time = 1.4f;
-        float speed = 10f;
+        float duration = 10f;
 
-        xiangZaiTween = xiangZaiTr.DOLocalPath(path, speed, PathType.Linear, PathMode.Full3D).SetLoops(1).SetAutoKill(false);
-        geBuLinTween = geBuLinTr.DOLocalPath(path, speed, PathType.Linear, PathMode.Full3D).SetLoops(1).SetAutoKill(false).SetDelay(time);
-        huoXiTween = huoXiTr.DOLocalPath(path, speed, PathType.Linear, PathMode.Full3D).SetLoops(1).SetAutoKill(false).SetDelay(2 * time);
+        xiangZaiTween = xiangZaiTr.DOLocalPath(path, duration, PathType.Linear, PathMode.Full3D).SetLoops(1).SetAutoKill(false);
+        geBuLinTween = geBuLinTr.DOLocalPath(path, duration, PathType.Linear, PathMode.Full3D).SetLoops(1).SetAutoKill(false).SetDelay(time);
+        huoXiTween = huoXiTr.DOLocalPath(path, duration, PathType.Linear, PathMode.Full3D).SetLoops(1).SetAutoKill(false).SetDelay(2 * time);
 
         huoXiTween.OnComplete(() =>
         {

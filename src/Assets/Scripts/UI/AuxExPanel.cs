@@ -422,8 +422,7 @@ public class AuxExPanel : UIBehaviour
             }
             else
             {
-                string maxStr = "关卡 []";
-                ExtensionText.SetTextContent(name02, maxStr, (string s) =>
+                ExtensionText.SetTextContent(name02, "关卡 []", (string s) =>
                 {
                     return s.Replace("[]", string.Format("{0} - {1}", floor, floor + 4));
                 });
@@ -571,8 +570,7 @@ public class AuxExPanel : UIBehaviour
     {
         SoundManager.PlayCommonUI();
 
-        string str2 = go.transform.parent.name.Split('0')[1];
-        int index = int.Parse(str2) - 1;
+        int index = int.Parse(go.transform.parent.name.Split('0')[1]) - 1;
         TaskInfo info = GameData.Instance().tasks[index];
 
         if (info.flag == 1)

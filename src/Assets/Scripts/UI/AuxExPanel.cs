@@ -1010,11 +1010,11 @@ public class AuxExPanel : UIBehaviour
         int max = 0;
         switch (_flag)
         {
-            case 1:
+            case (int)TBOX.COMMON:
                 min = 14;
                 max = 18;
                 break;
-            case 2:
+            case (int)TBOX.GOLD:
                 min = 19;
                 max = 23;
                 break;
@@ -1356,11 +1356,11 @@ public class AuxExPanel : UIBehaviour
         int max = 0;
         switch (flag)
         {
-            case 1:
+            case (int)TBOX.COMMON:
                 min = 14;
                 max = 18;
                 break;
-            case 2:
+            case (int)TBOX.GOLD:
                 min = 19;
                 max = 23;
                 break;
@@ -1549,19 +1549,19 @@ public class AuxExPanel : UIBehaviour
             int num = 0;
             switch (m)
             {
-                case 90001:
+                case (int)BossType.巨蟹领主:
                     num = 99;
                     break;
-                case 90002:
+                case (int)BossType.自然女神:
                     num = 100;
                     break;
-                case 90003:
+                case (int)BossType.娜迦女士:
                     num = 101;
                     break;
-                case 90004:
+                case (int)BossType.千面人偶:
                     num = 102;
                     break;
-                case 90005:
+                case (int)BossType.混沌邪神:
                     num = 103;
                     break;
             }

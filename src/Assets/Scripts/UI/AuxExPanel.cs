@@ -422,8 +422,7 @@ public class AuxExPanel : UIBehaviour
             }
             else
             {
-                string maxStr = "关卡 []";
-                ExtensionText.SetTextContent(name02, maxStr, (string s) =>
+                ExtensionText.SetTextContent(name02, "关卡 []", (string s) =>
                 {
                     return s.Replace("[]", string.Format("{0} - {1}", floor, floor + 4));
                 });
@@ -571,8 +570,7 @@ public class AuxExPanel : UIBehaviour
     {
         SoundManager.PlayCommonUI();
 
-        string str2 = go.transform.parent.name.Split('0')[1];
-        int index = int.Parse(str2) - 1;
+        int index = int.Parse(go.transform.parent.name.Split('0')[1]) - 1;
         TaskInfo info = GameData.Instance().tasks[index];
 
         if (info.flag == 1)
@@ -1012,11 +1010,11 @@ public class AuxExPanel : UIBehaviour
         int max = 0;
         switch (_flag)
         {
-            case 1:
+            case (int)TBOX.COMMON:
                 min = 14;
                 max = 18;
                 break;
-            case 2:
+            case (int)TBOX.GOLD:
                 min = 19;
                 max = 23;
                 break;
@@ -1358,11 +1356,11 @@ public class AuxExPanel : UIBehaviour
         int max = 0;
         switch (flag)
         {
-            case 1:
+            case (int)TBOX.COMMON:
                 min = 14;
                 max = 18;
                 break;
-            case 2:
+            case (int)TBOX.GOLD:
                 min = 19;
                 max = 23;
                 break;
@@ -1551,19 +1549,19 @@ public class AuxExPanel : UIBehaviour
             int num = 0;
             switch (m)
             {
-                case 90001:
+                case (int)BossType.巨蟹领主:
                     num = 99;
                     break;
-                case 90002:
+                case (int)BossType.自然女神:
                     num = 100;
                     break;
-                case 90003:
+                case (int)BossType.娜迦女士:
                     num = 101;
                     break;
-                case 90004:
+                case (int)BossType.千面人偶:
                     num = 102;
                     break;
-                case 90005:
+                case (int)BossType.混沌邪神:
                     num = 103;
                     break;
             }

@@ -1522,7 +1522,7 @@ public class BattlePanel : UIBehaviour
                             // 提升了10%的极品几率
                             num[2] -= 10;
                         }
-                        int skillID = 10;
+                        int skillID = (int)SKILL_ID.COIN_REWARDS_UP;
                         if (roleData.IsSkillOnRole(skillID))
                         {
                             // 天佑
@@ -1701,7 +1701,7 @@ public class BattlePanel : UIBehaviour
                             // 提升了10%的极品几率
                             num[2] -= 10;
                         }
-                        int skillID = 10;
+                        int skillID = (int)SKILL_ID.COIN_REWARDS_UP;
                         if (roleData.IsSkillOnRole(skillID))
                         {
                             // 天佑

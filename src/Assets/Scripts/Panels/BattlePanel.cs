@@ -1516,21 +1516,21 @@ public class BattlePanel : UIBehaviour
                         List<List<int>> elitemon = ds.elitemon;
                         // equipment              
                         List<int> num = new List<int>(elitemon[1]);
-                        num[2] -= (int)roleData.Luck;
+                        num[(int)QUALITY.HIGH] -= (int)roleData.Luck;
                         if (gameData.treasurePotion)
                         {
                             // 提升了10%的极品几率
-                            num[2] -= 10;
+                            num[(int)QUALITY.HIGH] -= 10;
                         }
                         int skillID = (int)SKILL_ID.COIN_REWARDS_UP;
                         if (roleData.IsSkillOnRole(skillID))
                         {
                             // 天佑
-                            num[2] -= 15;
+                            num[(int)QUALITY.HIGH] -= 15;
                         }
-                        if (num[2] < 0)
+                        if (num[(int)QUALITY.HIGH] < 0)
                         {
-                            Debug.LogError("error,num:" + num[2]);
+                            Debug.LogError("error,num:" + num[(int)QUALITY.HIGH]);
                         }
                         int quality = 0;
                         int sum = 0;
@@ -1695,21 +1695,21 @@ public class BattlePanel : UIBehaviour
                     {
                         List<List<int>> drop = boss.drop;
                         List<int> num = new List<int>(drop[1]);
-                        num[2] -= (int)roleData.Luck;
+                        num[(int)QUALITY.HIGH] -= (int)roleData.Luck;
                         if (gameData.treasurePotion)
                         {
                             // 提升了10%的极品几率
-                            num[2] -= 10;
+                            num[(int)QUALITY.HIGH] -= 10;
                         }
                         int skillID = (int)SKILL_ID.COIN_REWARDS_UP;
                         if (roleData.IsSkillOnRole(skillID))
                         {
                             // 天佑
-                            num[2] -= 15;
+                            num[(int)QUALITY.HIGH] -= 15;
                         }
-                        if (num[2] < 0)
+                        if (num[(int)QUALITY.HIGH] < 0)
                         {
-                            Debug.LogError("error,num:" + num[2]);
+                            Debug.LogError("error,num:" + num[(int)QUALITY.HIGH]);
                         }
                         int quality = 0;
                         int sum = 0;

@@ -47,7 +47,6 @@ public class BattlePanel : UIBehaviour
 
     public override void OnAwake()
     {
-        GameObject tempGo = null;
         expProgress = transform.Find("expbg/tiao").GetComponent<Image>();
         expLevel = transform.Find("expbg/explevel").GetComponent<Text>();
         expNum = transform.Find("expbg/expnum").GetComponent<Text>();
@@ -58,8 +57,7 @@ public class BattlePanel : UIBehaviour
         gemNum = gembg.Find("num").GetComponent<Text>();
         AddClick(gembg.gameObject, OnAddGemBtn);
         adsTr = transform.Find("adsbtn");
-        tempGo = adsTr.gameObject;
-        AddClick(tempGo, OnPlayAds);
+        AddClick(adsTr.gameObject, OnPlayAds);
         magicProgress = transform.Find("magicbg/tiao").GetComponent<Image>();
         magicNum = transform.Find("magicbg/magicnum").GetComponent<Text>();
         enemyInfo = transform.Find("enemyinfo");
@@ -1491,8 +1489,7 @@ public class BattlePanel : UIBehaviour
             GameData gameData = GameData.Instance();
             RoleData roleData = gameData.Data;
             string key = rb.roleCtr.RoleID.ToString();
-            var flagT = rb.roleCtr.roleType;
-            switch (flagT)
+            switch (rb.roleCtr.roleType)
             {
                 case Sydavo.Role.RoleType.Monster:
                     MonsterStruct monster = Parser.GetMonster(key);
@@ -1645,8 +1642,7 @@ public class BattlePanel : UIBehaviour
                             // 掉落道具
                             case 2:
                                 List<int> props = ds.mondrop[3];
-                                int ii = UnityEngine.Random.Range(0, props.Count);
-                                int key_pr = props[ii];
+                                int key_pr = props[UnityEngine.Random.Range(0, props.Count)];
 
                                 bool flag2 = gameData.AddToBag(key_pr);
 

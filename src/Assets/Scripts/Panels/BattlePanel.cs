@@ -2132,8 +2132,8 @@ public class BattlePanel : UIBehaviour
     {
         FlushManaShow();
 
-        bool instance = escape.parent.gameObject.activeSelf;
-        if (instance && add > 0)
+        bool inBattle = escape.parent.gameObject.activeSelf;
+        if (inBattle && add > 0)
         {
             RoleData rd = GameData.Instance().Data;
             List<int> skills = rd.Skills.ActiveSkills;

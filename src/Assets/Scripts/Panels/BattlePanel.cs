@@ -47,7 +47,6 @@ public class BattlePanel : UIBehaviour
 
     public override void OnAwake()
     {
-        GameObject tempGo = null;
         expProgress = transform.Find("expbg/tiao").GetComponent<Image>();
         expLevel = transform.Find("expbg/explevel").GetComponent<Text>();
         expNum = transform.Find("expbg/expnum").GetComponent<Text>();
@@ -58,8 +57,7 @@ public class BattlePanel : UIBehaviour
         gemNum = gembg.Find("num").GetComponent<Text>();
         AddClick(gembg.gameObject, OnAddGemBtn);
         adsTr = transform.Find("adsbtn");
-        tempGo = adsTr.gameObject;
-        AddClick(tempGo, OnPlayAds);
+        AddClick(adsTr.gameObject, OnPlayAds);
         magicProgress = transform.Find("magicbg/tiao").GetComponent<Image>();
         magicNum = transform.Find("magicbg/magicnum").GetComponent<Text>();
         enemyInfo = transform.Find("enemyinfo");
@@ -1491,8 +1489,7 @@ public class BattlePanel : UIBehaviour
             GameData gameData = GameData.Instance();
             RoleData roleData = gameData.Data;
             string key = rb.roleCtr.RoleID.ToString();
-            var flagT = rb.roleCtr.roleType;
-            switch (flagT)
+            switch (rb.roleCtr.roleType)
             {
                 case Sydavo.Role.RoleType.Monster:
                     MonsterStruct monster = Parser.GetMonster(key);
@@ -1516,21 +1513,21 @@ public class BattlePanel : UIBehaviour
                         List<List<int>> elitemon = ds.elitemon;
                         // equipment              
                         List<int> num = new List<int>(elitemon[1]);
-                        num[2] -= (int)roleData.Luck;
+                        num[(int)QUALITY.HIGH] -= (int)roleData.Luck;
                         if (gameData.treasurePotion)
                         {
                             // 提升了10%的极品几率
-                            num[2] -= 10;
+                            num[(int)QUALITY.HIGH] -= 10;
                         }
-                        int skillID = 10;
+                        int skillID = (int)SKILL_ID.COIN_REWARDS_UP;
                         if (roleData.IsSkillOnRole(skillID))
                         {
                             // 天佑
-                            num[2] -= 15;
+                            num[(int)QUALITY.HIGH] -= 15;
                         }
-                        if (num[2] < 0)
+                        if (num[(int)QUALITY.HIGH] < 0)
                         {
-                            Debug.LogError("error,num:" + num[2]);
+                            Debug.LogError("error,num:" + num[(int)QUALITY.HIGH]);
                         }
                         int quality = 0;
                         int sum = 0;
@@ -1645,8 +1642,7 @@ public class BattlePanel : UIBehaviour
                             // 掉落道具
                             case 2:
                                 List<int> props = ds.mondrop[3];
-                                int ii = UnityEngine.Random.Range(0, props.Count);
-                                int key_pr = props[ii];
+                                int key_pr = props[UnityEngine.Random.Range(0, props.Count)];
 
                                 bool flag2 = gameData.AddToBag(key_pr);
 
@@ -1695,21 +1691,21 @@ public class BattlePanel : UIBehaviour
                     {
                         List<List<int>> drop = boss.drop;
                         List<int> num = new List<int>(drop[1]);
-                        num[2] -= (int)roleData.Luck;
+                        num[(int)QUALITY.HIGH] -= (int)roleData.Luck;
                         if (gameData.treasurePotion)
                         {
                             // 提升了10%的极品几率
-                            num[2] -= 10;
+                            num[(int)QUALITY.HIGH] -= 10;
                         }
-                        int skillID = 10;
+                        int skillID = (int)SKILL_ID.COIN_REWARDS_UP;
                         if (roleData.IsSkillOnRole(skillID))
                         {
                             // 天佑
-                            num[2] -= 15;
+                            num[(int)QUALITY.HIGH] -= 15;
                         }
-                        if (num[2] < 0)
+                        if (num[(int)QUALITY.HIGH] < 0)
                         {
-                            Debug.LogError("error,num:" + num[2]);
+                            Debug.LogError("error,num:" + num[(int)QUALITY.HIGH]);
                         }
                         int quality = 0;
                         int sum = 0;
@@ -2136,8 +2132,8 @@ public class BattlePanel : UIBehaviour
     {
         FlushManaShow();
 
-        bool instance = escape.parent.gameObject.activeSelf;
-        if (instance && add > 0)
+        bool inBattle = escape.parent.gameObject.activeSelf;
+        if (inBattle && add > 0)
         {
             RoleData rd = GameData.Instance().Data;
             List<int> skills = rd.Skills.ActiveSkills;

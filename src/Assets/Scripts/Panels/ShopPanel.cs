@@ -298,14 +298,14 @@ public class ShopPanel : UIBehaviour
 
     void UpdateGold(int add)
     {
-        GameData seed = GameData.Instance();
-        goldText.text = seed.Gold.ToString();
+        GameData data = GameData.Instance();
+        goldText.text = data.Gold.ToString();
     }
 
     void UpdateGem(int add)
     {
-        GameData seed = GameData.Instance();
-        gemText.text = seed.Gem.ToString();
+        GameData data = GameData.Instance();
+        gemText.text = data.Gem.ToString();
     }
 
     //商店 倒计时
@@ -577,8 +577,8 @@ public class ShopPanel : UIBehaviour
         ShopStruct gs = Parser.GetShopItem(group.ToString());
         if (gs.e1.Count > 0)
         {
-            int E1_id = gs.e1[GameUtil.Random(0, gs.e1.Count - 1)];
-            EquipItem ei = EquipItem.CreateEquip(E1_id);
+            int equipId = gs.e1[GameUtil.Random(0, gs.e1.Count - 1)];
+            EquipItem ei = EquipItem.CreateEquip(equipId);
             int price = GameUtil.Random(gs.p1[1], gs.p1[2]);
             ShopItem si = new ShopItem()
             {
@@ -590,8 +590,8 @@ public class ShopPanel : UIBehaviour
         }
         for (int i = 1; i <= 2; i++)
         {
-            int E1_id = gs.e2[GameUtil.Random(0, gs.e2.Count - 1)];
-            EquipItem ei = EquipItem.CreateEquip(E1_id);
+            int equipId = gs.e2[GameUtil.Random(0, gs.e2.Count - 1)];
+            EquipItem ei = EquipItem.CreateEquip(equipId);
             int price = GameUtil.Random(gs.p2[1], gs.p2[2]);
             ShopItem si = new ShopItem()
             {
@@ -603,8 +603,8 @@ public class ShopPanel : UIBehaviour
         }
         for (int i = 1; i <= 6; i++)
         {
-            int E1_id = gs.e3[GameUtil.Random(0, gs.e3.Count - 1)];
-            EquipItem ei = EquipItem.CreateEquip(E1_id);
+            int equipId = gs.e3[GameUtil.Random(0, gs.e3.Count - 1)];
+            EquipItem ei = EquipItem.CreateEquip(equipId);
             int price = GameUtil.Random(gs.p3[1], gs.p3[2]);
             ShopItem si = new ShopItem()
             {
@@ -1273,7 +1273,7 @@ public class ShopPanel : UIBehaviour
         {
             tmpTr.GetComponent<Image>().sprite = s_02;
         }
-        bool deftFlag = true;
+        bool allMatsOwned = true;
         if (index == FumoMatIndex - 1)
         {
             tmpTr.GetComponent<Image>().sprite = s_03;
@@ -1293,15 +1293,15 @@ public class ShopPanel : UIBehaviour
 
             if (!data.IsItemExist(itemId))
             {
-                if (deftFlag)
+                if (allMatsOwned)
                 {
-                    deftFlag = false;
+                    allMatsOwned = false;
                 }
             }
         }
         
         Transform finishTr = tmpTr.Find("finish");
-        finishTr.gameObject.SetActive(deftFlag);
+        finishTr.gameObject.SetActive(allMatsOwned);
 
         Transform effecttr = tmpTr.Find("属性1");
         effecttr.GetComponent<Text>().SetTextContent(data.GetAttrName((int)es.atttribute1));
@@ -1368,8 +1368,8 @@ public class ShopPanel : UIBehaviour
         {
             tr1.Find("成功").GetComponent<ParticleSystem>().Play();
             tr1.Find("强化底/lv").gameObject.SetActive(true);            
-            int ll = data.Data.Equips[strongIndex].Level;
-            tr1.Find("强化底/lv").GetComponent<Text>().text = ll >= 10 ? "max" : "+" + ll.ToString();
+            int level = data.Data.Equips[strongIndex].Level;
+            tr1.Find("强化底/lv").GetComponent<Text>().text = level >= 10 ? "max" : "+" + level.ToString();
         }
         else
         {

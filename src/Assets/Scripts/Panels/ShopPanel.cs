@@ -201,8 +201,7 @@ public class ShopPanel : UIBehaviour
         AddClick(transform.Find("关闭").gameObject, ClosedFrame);
 
         AddClick(shopTr.Find("商店刷新/刷新").gameObject, ShopRefreshClick);
-        Transform addGoldTr = transform.Find("钻石/购买");
-        AddClick(addGoldTr.gameObject, (go) => {
+        AddClick(transform.Find("钻石/购买").gameObject, (go) => {
             SoundManager.PlayCommonUI();
             EventKit.Broadcast("Open_Charge");
         });
@@ -378,8 +377,7 @@ public class ShopPanel : UIBehaviour
 
         if (go.name.StartsWith("背包"))
         {
-            Transform  tr1  =   go.transform;
-            int  index = int.Parse(tr1.GetChild(0).name);
+            int  index = int.Parse(tr.GetChild(0).name);
             int itemId = -1;
             GameData data = GameData.Instance();
             itemId = ViewCharacterEquip ? data.Data.Equips[index].ID : data.Items[index].ID;
@@ -1640,9 +1638,7 @@ public class ShopPanel : UIBehaviour
             if (sellEquipList.Count > 0)
             {
                 //出售装备 添加金币
-                string cuStr = shopTr.Find("售价/num").GetComponent<Text>().text;
-                int cu = int.Parse(cuStr);
-                data.AddGold(cu);
+                data.AddGold(int.Parse(shopTr.Find("售价/num").GetComponent<Text>().text));
             }
 
             for (int i = 0; i < sellEquipList.Count; i++)
@@ -1955,8 +1951,7 @@ public class ShopPanel : UIBehaviour
                     tmp.Find("num").gameObject.SetActive(false);
                     if (ei.Level > 0)
                     {
-                        string ss = ei.Level == 10 ? "max" : "+" + ei.Level.ToString();
-                        tmp.Find("lv").GetComponent<Text>().text = ss;
+                        tmp.Find("lv").GetComponent<Text>().text = ei.Level == 10 ? "max" : "+" + ei.Level.ToString();
                         tmp.Find("lv").gameObject.SetActive(true);
                     }
                     else
@@ -2165,8 +2160,7 @@ public class ShopPanel : UIBehaviour
             {
                 return;
             }
-            int index = int.Parse(tr.name);
-            wareIndex = index;
+            wareIndex = int.Parse(tr.name);
             WareHouseShow(wareIndex);
         }
     }

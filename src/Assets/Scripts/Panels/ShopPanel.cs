@@ -201,8 +201,7 @@ public class ShopPanel : UIBehaviour
         AddClick(transform.Find("关闭").gameObject, ClosedFrame);
 
         AddClick(shopTr.Find("商店刷新/刷新").gameObject, ShopRefreshClick);
-        Transform addGoldTr = transform.Find("钻石/购买");
-        AddClick(addGoldTr.gameObject, (go) => {
+        AddClick(transform.Find("钻石/购买").gameObject, (go) => {
             SoundManager.PlayCommonUI();
             EventKit.Broadcast("Open_Charge");
         });
@@ -298,14 +297,14 @@ public class ShopPanel : UIBehaviour
 
     void UpdateGold(int add)
     {
-        GameData seed = GameData.Instance();
-        goldText.text = seed.Gold.ToString();
+        GameData data = GameData.Instance();
+        goldText.text = data.Gold.ToString();
     }
 
     void UpdateGem(int add)
     {
-        GameData seed = GameData.Instance();
-        gemText.text = seed.Gem.ToString();
+        GameData data = GameData.Instance();
+        gemText.text = data.Gem.ToString();
     }
 
     //商店 倒计时
@@ -378,8 +377,7 @@ public class ShopPanel : UIBehaviour
 
         if (go.name.StartsWith("背包"))
         {
-            Transform  tr1  =   go.transform;
-            int  index = int.Parse(tr1.GetChild(0).name);
+            int  index = int.Parse(tr.GetChild(0).name);
             int itemId = -1;
             GameData data = GameData.Instance();
             itemId = ViewCharacterEquip ? data.Data.Equips[index].ID : data.Items[index].ID;
@@ -577,8 +575,8 @@ public class ShopPanel : UIBehaviour
         ShopStruct gs = Parser.GetShopItem(group.ToString());
         if (gs.e1.Count > 0)
         {
-            int E1_id = gs.e1[GameUtil.Random(0, gs.e1.Count - 1)];
-            EquipItem ei = EquipItem.CreateEquip(E1_id);
+            int equipId = gs.e1[GameUtil.Random(0, gs.e1.Count - 1)];
+            EquipItem ei = EquipItem.CreateEquip(equipId);
             int price = GameUtil.Random(gs.p1[1], gs.p1[2]);
             ShopItem si = new ShopItem()
             {
@@ -590,8 +588,8 @@ public class ShopPanel : UIBehaviour
         }
         for (int i = 1; i <= 2; i++)
         {
-            int E1_id = gs.e2[GameUtil.Random(0, gs.e2.Count - 1)];
-            EquipItem ei = EquipItem.CreateEquip(E1_id);
+            int equipId = gs.e2[GameUtil.Random(0, gs.e2.Count - 1)];
+            EquipItem ei = EquipItem.CreateEquip(equipId);
             int price = GameUtil.Random(gs.p2[1], gs.p2[2]);
             ShopItem si = new ShopItem()
             {
@@ -603,8 +601,8 @@ public class ShopPanel : UIBehaviour
         }
         for (int i = 1; i <= 6; i++)
         {
-            int E1_id = gs.e3[GameUtil.Random(0, gs.e3.Count - 1)];
-            EquipItem ei = EquipItem.CreateEquip(E1_id);
+            int equipId = gs.e3[GameUtil.Random(0, gs.e3.Count - 1)];
+            EquipItem ei = EquipItem.CreateEquip(equipId);
             int price = GameUtil.Random(gs.p3[1], gs.p3[2]);
             ShopItem si = new ShopItem()
             {
@@ -1273,7 +1271,7 @@ public class ShopPanel : UIBehaviour
         {
             tmpTr.GetComponent<Image>().sprite = s_02;
         }
-        bool deftFlag = true;
+        bool allMatsOwned = true;
         if (index == FumoMatIndex - 1)
         {
             tmpTr.GetComponent<Image>().sprite = s_03;
@@ -1293,15 +1291,15 @@ public class ShopPanel : UIBehaviour
 
             if (!data.IsItemExist(itemId))
             {
-                if (deftFlag)
+                if (allMatsOwned)
                 {
-                    deftFlag = false;
+                    allMatsOwned = false;
                 }
             }
         }
         
         Transform finishTr = tmpTr.Find("finish");
-        finishTr.gameObject.SetActive(deftFlag);
+        finishTr.gameObject.SetActive(allMatsOwned);
 
         Transform effecttr = tmpTr.Find("属性1");
         effecttr.GetComponent<Text>().SetTextContent(data.GetAttrName((int)es.atttribute1));
@@ -1368,8 +1366,8 @@ public class ShopPanel : UIBehaviour
         {
             tr1.Find("成功").GetComponent<ParticleSystem>().Play();
             tr1.Find("强化底/lv").gameObject.SetActive(true);            
-            int ll = data.Data.Equips[strongIndex].Level;
-            tr1.Find("强化底/lv").GetComponent<Text>().text = ll >= 10 ? "max" : "+" + ll.ToString();
+            int level = data.Data.Equips[strongIndex].Level;
+            tr1.Find("强化底/lv").GetComponent<Text>().text = level >= 10 ? "max" : "+" + level.ToString();
         }
         else
         {
@@ -1640,9 +1638,7 @@ public class ShopPanel : UIBehaviour
             if (sellEquipList.Count > 0)
             {
                 //出售装备 添加金币
-                string cuStr = shopTr.Find("售价/num").GetComponent<Text>().text;
-                int cu = int.Parse(cuStr);
-                data.AddGold(cu);
+                data.AddGold(int.Parse(shopTr.Find("售价/num").GetComponent<Text>().text));
             }
 
             for (int i = 0; i < sellEquipList.Count; i++)
@@ -1955,8 +1951,7 @@ public class ShopPanel : UIBehaviour
                     tmp.Find("num").gameObject.SetActive(false);
                     if (ei.Level > 0)
                     {
-                        string ss = ei.Level == 10 ? "max" : "+" + ei.Level.ToString();
-                        tmp.Find("lv").GetComponent<Text>().text = ss;
+                        tmp.Find("lv").GetComponent<Text>().text = ei.Level == 10 ? "max" : "+" + ei.Level.ToString();
                         tmp.Find("lv").gameObject.SetActive(true);
                     }
                     else
@@ -2165,8 +2160,7 @@ public class ShopPanel : UIBehaviour
             {
                 return;
             }
-            int index = int.Parse(tr.name);
-            wareIndex = index;
+            wareIndex = int.Parse(tr.name);
             WareHouseShow(wareIndex);
         }
     }

@@ -197,10 +197,10 @@ public class EquipItem : Item
         Effects.Add(props);
     }
 
-    double PropByQuality(int val, EquipmentRandomStruct er)
+    double PropByQuality(int quality, EquipmentRandomStruct er)
     {
         List<double> values = null;
-        switch (val)
+        switch (quality)
         {
             case 1:
                 values = er.e1;

@@ -609,9 +609,9 @@ public class EquipItem : Item
 
     public float StrongRisk(int id)
     {
-        EquipmentStruct dd = Parser.GetEquipment(this.ID.ToString());
-        EquipmentStruct ee = Parser.GetEquipment(id.ToString());
-        float risk = (100 - 5 * Level - 10 * (dd.value - ee.value)) / 100.0f;
+        EquipmentStruct equip = Parser.GetEquipment(this.ID.ToString());
+        EquipmentStruct mat = Parser.GetEquipment(id.ToString());
+        float risk = (100 - 5 * Level - 10 * (equip.value - mat.value)) / 100.0f;
         if (risk > 1.0f)
             risk = 1.0f;
         return risk;

@@ -407,15 +407,15 @@ public class GameData
 
     int BagItemQualitySorter(Item it1, Item it2)
     {
-        int retVal1 = it1.ID > 1000 ? Parser.GetEquipment(it1.ID.ToString()).quality : 0;
-        int retVal2 = it2.ID > 1000 ? Parser.GetEquipment(it2.ID.ToString()).quality : 0;
-        if (retVal1 == retVal2)
+        int quality1 = it1.ID > 1000 ? Parser.GetEquipment(it1.ID.ToString()).quality : 0;
+        int quality2 = it2.ID > 1000 ? Parser.GetEquipment(it2.ID.ToString()).quality : 0;
+        if (quality1 == quality2)
         {
             return it2.ID.CompareTo(it1.ID);
         }
         else
         {
-            return retVal2.CompareTo(retVal1);
+            return quality2.CompareTo(quality1);
         }
     }
 
@@ -748,23 +748,23 @@ public class GameData
             }
             else
             {
-                int lf=0, ru=0;
+                int life=0, armor=0;
                 for (int j = 0; j < ei.Origins.Count; j++)
                 {
                     if (ei.Origins[j].ID == 24)
                     {
-                        lf = (int)Math.Round(ei.Origins[j].Value);
+                        life = (int)Math.Round(ei.Origins[j].Value);
                     }
                     if (ei.Origins[j].ID == 25)
                     {
-                        ru = (int)Math.Round(ei.Origins[j].Value);
+                        armor = (int)Math.Round(ei.Origins[j].Value);
                     }
                 }
                 ExtensionText.SetTextContent(tr.Find("属性1").GetComponent<Text>(), "生命");
-                tr.Find("属性1/num").GetComponent<Text>().text = lf.ToString();
+                tr.Find("属性1/num").GetComponent<Text>().text = life.ToString();
                 tr.Find("属性1/num").gameObject.SetActive(true);
                 ExtensionText.SetTextContent(tr.Find("属性2").GetComponent<Text>(), "护甲");
-                tr.Find("属性2/num").GetComponent<Text>().text = ru.ToString();
+                tr.Find("属性2/num").GetComponent<Text>().text = armor.ToString();
                 tr.Find("属性2/num").gameObject.SetActive(true);
                 tr.Find("属性1").gameObject.SetActive(true);
                 tr.Find("属性2").gameObject.SetActive(true);
@@ -816,18 +816,18 @@ public class GameData
                 tempTf.gameObject.SetActive(true);
                 ExtensionText.SetTextContent(tempTf.GetComponent<Text>(), ss.suitname);
                 tempTf.Find("num").GetComponent<Text>().text = string.Format("{0}/{1}", count.ToString(), ss.condition.Count.ToString());
-                string[] ddd = ss.des.Split('|');
+                string[] descs = ss.des.Split('|');
                 tempTf = tr2.Find("套装1");
                 tempTf.gameObject.SetActive(true);
                 tempTf.Find("num").gameObject.SetActive(false);
                 Text tx = tempTf.GetComponent<Text>();
                 if (count >= 2)
                 {
-                    ExtensionText.SetTextContent(tx, ddd[0], (s) => { s = string.Format("<color=#A700BFFF>{0}</color>", s); return s; });
+                    ExtensionText.SetTextContent(tx, descs[0], (s) => { s = string.Format("<color=#A700BFFF>{0}</color>", s); return s; });
                 }
                 else
                 {
-                    ExtensionText.SetTextContent(tx, ddd[0], (s) => { s = string.Format("<color=#8A8A8AFF>{0}</color>", s); return s; });
+                    ExtensionText.SetTextContent(tx, descs[0], (s) => { s = string.Format("<color=#8A8A8AFF>{0}</color>", s); return s; });
                 }
                 if (ss.condition.Count >= 4)
                 {
@@ -837,11 +837,11 @@ public class GameData
                     tx = tempTf.GetComponent<Text>();
                     if (count >= 4)
                     {
-                        ExtensionText.SetTextContent(tx, ddd[1], (s) => { s = string.Format("<color=#A700BFFF>{0}</color>", s); return s; });
+                        ExtensionText.SetTextContent(tx, descs[1], (s) => { s = string.Format("<color=#A700BFFF>{0}</color>", s); return s; });
                     }
                     else
                     {
-                        ExtensionText.SetTextContent(tx, ddd[1], (s) => { s = string.Format("<color=#8A8A8AFF>{0}</color>", s); return s; });
+                        ExtensionText.SetTextContent(tx, descs[1], (s) => { s = string.Format("<color=#8A8A8AFF>{0}</color>", s); return s; });
                     }
                 }
                 if (ss.condition.Count >= 5)
@@ -852,11 +852,11 @@ public class GameData
                     tx = tempTf.GetComponent<Text>();
                     if (count >= 5)
                     {
-                        ExtensionText.SetTextContent(tx, ddd[2], (s) => { s = string.Format("<color=#A700BFFF>{0}</color>", s); return s; });
+                        ExtensionText.SetTextContent(tx, descs[2], (s) => { s = string.Format("<color=#A700BFFF>{0}</color>", s); return s; });
                     }
                     else
                     {
-                        ExtensionText.SetTextContent(tx, ddd[2], (s) => { s = string.Format("<color=#8A8A8AFF>{0}</color>", s); return s; });
+                        ExtensionText.SetTextContent(tx, descs[2], (s) => { s = string.Format("<color=#8A8A8AFF>{0}</color>", s); return s; });
                     }
                 }
             }
@@ -1016,9 +1016,9 @@ public class GameData
             if (ei.quality == 5)
             {
                 var suits = Parser.GetSuits();
-                foreach (var tt in suits.dic)
+                foreach (var kv in suits.dic)
                 {
-                    var info = tt.Value as SuitsStruct;
+                    var info = kv.Value as SuitsStruct;
                     if (info.condition.Contains(id))
                     {
                         retVal = info.key;

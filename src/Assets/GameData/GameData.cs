@@ -347,8 +347,7 @@ public class GameData
 
     public bool AddToBag(string key)
     {
-        int id = int.Parse(key);
-        return AddToBag(id);
+        return AddToBag(int.Parse(key));
     }
 
     public void DeductFromBag(int id)
@@ -401,8 +400,7 @@ public class GameData
 
     public void DeductFromBag(string id)
     {
-        int idx = int.Parse(id);
-        DeductFromBag(idx);
+        DeductFromBag(int.Parse(id));
     }
 
     int BagItemQualitySorter(Item it1, Item it2)

@@ -45,9 +45,7 @@ public static class Parser
             {
                 continue;
             }
-            object value = allData[key];
-            JsonData data = value as JsonData;
-            _translates.Add(key, data);
+            _translates.Add(key, allData[key]);
         }
     }
 

@@ -7,7 +7,7 @@ namespace torveNia
     //伤害数字 弹向一侧后落下
     public class DropTween : MonoBehaviour
     {
-        const float Time = 0.6f;
+        const float Duration = 0.6f;
 
         //dir为1向左落 其他向右;结束时回调本物体
         public void Drop(int dir, Action<GameObject> callback)
@@ -19,7 +19,7 @@ namespace torveNia
                 start + new Vector3(side * 30f, 50f, 0f),
                 start + new Vector3(side * 60f, -30f, 0f)
             };
-            transform.DOLocalPath(path, Time, PathType.Linear, PathMode.Full3D).OnComplete(() =>
+            transform.DOLocalPath(path, Duration, PathType.Linear, PathMode.Full3D).OnComplete(() =>
             {
                 callback(gameObject);
             });

@@ -67,7 +67,7 @@ namespace Sydavo.Role
                 if (_powerHuDun == 0)
                 {
                     RoleData rd = GameData.Instance().Data;
-                    string key = 16.ToString();
+                    string key = ((int)HeroSkillEnum.能量护盾).ToString();
                     SkillStruct skillInfo = Parser.GetSkill(key);
                     rd.Power /= (1 + skillInfo.effect[2] / 100);
                     StopNengLiangHuDunEffect();
@@ -319,7 +319,7 @@ namespace Sydavo.Role
 
             if (isInJianDun)
             {
-                string skillID = 6.ToString();
+                string skillID = ((int)HeroSkillEnum.剑盾猛攻).ToString();
                 SkillStruct skillInfo = Parser.GetSkill(skillID);
 
                 addHarm += (skillInfo.effect[0] / 100 - 1) * arg.harm;
@@ -986,7 +986,7 @@ namespace Sydavo.Role
 
                     bool isToBeHurted = true;
 
-                    if (arg.isBossSkill && target.RoleID == 90002)
+                    if (arg.isBossSkill && target.RoleID == (int)BossType.自然女神)
                     {
                         isToBeHurted = false;
                     }

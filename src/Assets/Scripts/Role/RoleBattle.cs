@@ -67,8 +67,7 @@ namespace Sydavo.Role
                 if (_powerHuDun == 0)
                 {
                     RoleData rd = GameData.Instance().Data;
-                    string key = ((int)HeroSkillEnum.能量护盾).ToString();
-                    SkillStruct skillInfo = Parser.GetSkill(key);
+                    SkillStruct skillInfo = Parser.GetSkill(((int)HeroSkillEnum.能量护盾).ToString());
                     rd.Power /= (1 + skillInfo.effect[2] / 100);
                     StopNengLiangHuDunEffect();
                 }
@@ -319,8 +318,7 @@ namespace Sydavo.Role
 
             if (isInJianDun)
             {
-                string skillID = ((int)HeroSkillEnum.剑盾猛攻).ToString();
-                SkillStruct skillInfo = Parser.GetSkill(skillID);
+                SkillStruct skillInfo = Parser.GetSkill(((int)HeroSkillEnum.剑盾猛攻).ToString());
 
                 addHarm += (skillInfo.effect[0] / 100 - 1) * arg.harm;
             }
@@ -694,8 +692,7 @@ namespace Sydavo.Role
             arg.armorDefense = rd.Armor;
 
             double decreaseProbabilityOfHero = 0;
-            int key = boss.key;
-            switch ((BossType)key)
+            switch ((BossType)boss.key)
             {
                 case BossType.巨蟹领主:
                     int num1 = (int)boss.effect[0];

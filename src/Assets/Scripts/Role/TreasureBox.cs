@@ -89,8 +89,7 @@ namespace Sydavo.Role
                             {
                                 arrayQuality[(int)QUALITY.NORMAL] = arrayQuality[(int)QUALITY.NORMAL] - 10;
                             }
-                            var skillId = (int)SKILL_ID.COIN_REWARDS_UP;
-                            if (rd.IsSkillOnRole(skillId))
+                            if (rd.IsSkillOnRole((int)SKILL_ID.COIN_REWARDS_UP))
                             {
                                 arrayQuality[(int)QUALITY.NORMAL] = arrayQuality[(int)QUALITY.NORMAL] - 15;
                             }
@@ -106,8 +105,7 @@ namespace Sydavo.Role
                             {
                                 arrayQuality[(int)QUALITY.HIGH] = arrayQuality[(int)QUALITY.HIGH] - 10;
                             }
-                            var skillId = (int)SKILL_ID.COIN_REWARDS_UP;
-                            if (rd.IsSkillOnRole(skillId))
+                            if (rd.IsSkillOnRole((int)SKILL_ID.COIN_REWARDS_UP))
                             {
                                 arrayQuality[(int)QUALITY.HIGH] = arrayQuality[(int)QUALITY.HIGH] - 15;
                             }

@@ -691,14 +691,14 @@ namespace Sydavo.Role
 
             arg.armorDefense = rd.Armor;
 
-            double decreaseProbabilityOfHero = 0;
+            double addHarm = 0;
             switch ((BossType)boss.key)
             {
                 case BossType.巨蟹领主:
                     int num1 = (int)boss.effect[0];
                     if (bossAttackNum > 0 && bossAttackNum % num1 == 0)
                     {
-                        decreaseProbabilityOfHero += arg.harm * (boss.effect[1] - 100) / 100;
+                        addHarm += arg.harm * (boss.effect[1] - 100) / 100;
                         bossAttackNum = 0;
                     }
                     else
@@ -775,7 +775,7 @@ namespace Sydavo.Role
                     break;
             }
 
-            arg.harm += decreaseProbabilityOfHero;
+            arg.harm += addHarm;
 
             return arg;
         }

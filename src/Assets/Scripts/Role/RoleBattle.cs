@@ -67,8 +67,7 @@ namespace Sydavo.Role
                 if (_powerHuDun == 0)
                 {
                     RoleData rd = GameData.Instance().Data;
-                    string key = 16.ToString();
-                    SkillStruct skillInfo = Parser.GetSkill(key);
+                    SkillStruct skillInfo = Parser.GetSkill(((int)HeroSkillEnum.能量护盾).ToString());
                     rd.Power /= (1 + skillInfo.effect[2] / 100);
                     StopNengLiangHuDunEffect();
                 }
@@ -319,8 +318,7 @@ namespace Sydavo.Role
 
             if (isInJianDun)
             {
-                string skillID = 6.ToString();
-                SkillStruct skillInfo = Parser.GetSkill(skillID);
+                SkillStruct skillInfo = Parser.GetSkill(((int)HeroSkillEnum.剑盾猛攻).ToString());
 
                 addHarm += (skillInfo.effect[0] / 100 - 1) * arg.harm;
             }
@@ -693,15 +691,14 @@ namespace Sydavo.Role
 
             arg.armorDefense = rd.Armor;
 
-            double decreaseProbabilityOfHero = 0;
-            int key = boss.key;
-            switch ((BossType)key)
+            double addHarm = 0;
+            switch ((BossType)boss.key)
             {
                 case BossType.巨蟹领主:
                     int num1 = (int)boss.effect[0];
                     if (bossAttackNum > 0 && bossAttackNum % num1 == 0)
                     {
-                        decreaseProbabilityOfHero += arg.harm * (boss.effect[1] - 100) / 100;
+                        addHarm += arg.harm * (boss.effect[1] - 100) / 100;
                         bossAttackNum = 0;
                     }
                     else
@@ -778,7 +775,7 @@ namespace Sydavo.Role
                     break;
             }
 
-            arg.harm += decreaseProbabilityOfHero;
+            arg.harm += addHarm;
 
             return arg;
         }
@@ -986,7 +983,7 @@ namespace Sydavo.Role
 
                     bool isToBeHurted = true;
 
-                    if (arg.isBossSkill && target.RoleID == 90002)
+                    if (arg.isBossSkill && target.RoleID == (int)BossType.自然女神)
                     {
                         isToBeHurted = false;
                     }

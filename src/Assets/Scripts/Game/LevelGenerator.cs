@@ -366,11 +366,11 @@ namespace Sydavo.Game
 				int buffcount = GameData.Instance().GetBuffLeft();
 				map.BulkEditBegin();
 				map.EraseAllTiles();
-				foreach (Cell component5 in Map.GetAllCells())
+				foreach (Cell cell in Map.GetAllCells())
 				{
-					int Row = component5.Row;
-					int Column = component5.Column;
-					switch (component5.Terrain)
+					int Row = cell.Row;
+					int Column = cell.Column;
+					switch (cell.Terrain)
 					{
 						case ObjectType.Room:
 							if ((Row + Column) % 2 == 0)
@@ -437,7 +437,7 @@ namespace Sydavo.Game
 							break;
 						case ObjectType.Trap:
 							//buff
-							if (!component5.Broken)
+							if (!cell.Broken)
 							{
 								if (buffcount-- > 0)
 								{
@@ -497,7 +497,7 @@ namespace Sydavo.Game
 							break;
 						case ObjectType.Item:
 							//箱子
-							if (!component5.Broken)
+							if (!cell.Broken)
 							{
 								int case_index = 1;
 								double sum_case = 0;
@@ -536,7 +536,7 @@ namespace Sydavo.Game
 							}
 							break;
 						case TerrainType.None:
-							IEnumerable<Cell> ienumerable = Map.GetAllAdjacentCells(component5, true);
+							IEnumerable<Cell> ienumerable = Map.GetAllAdjacentCells(cell, true);
 							bool bInvalid = false;
 							int c = 0;
 							foreach (Cell hc in ienumerable)
@@ -705,7 +705,7 @@ namespace Sydavo.Game
 							}
 							break;
 						default:
-							if (!component5.Broken)
+							if (!cell.Broken)
 							{
 								int MonsterID = 0;//怪物id
 								int count = ss.monspro.Count / 2;//总共多少种怪
@@ -799,15 +799,15 @@ namespace Sydavo.Game
 				int buffcount = GameData.Instance().GetBuffLeft();
 				map.BulkEditBegin();
 				map.EraseAllTiles();
-				foreach (Cell component5 in Map.GetAllCells())
+				foreach (Cell cell in Map.GetAllCells())
 				{
-					int Row = component5.Row;
-					int Column = component5.Column;
+					int Row = cell.Row;
+					int Column = cell.Column;
                                         Pos.row = 5;
 					Pos.column = 2;
 					GameData.Instance().LastPos = Pos.row * 10000 + Pos.column;
 
-					switch (component5.Terrain)
+					switch (cell.Terrain)
 					{
 						case ObjectType.Room:
 							if ((Row + Column) % 2 == 0)
@@ -899,7 +899,7 @@ namespace Sydavo.Game
 							}
 							break;
 						case TerrainType.None:
-							IEnumerable<Cell> ienumerable = Map.GetAllAdjacentCells(component5, true);
+							IEnumerable<Cell> ienumerable = Map.GetAllAdjacentCells(cell, true);
 							bool bInvalid = false;
 							int c = 0;
 							foreach (Cell hc in ienumerable)
@@ -1163,11 +1163,11 @@ namespace Sydavo.Game
 			{
 				mini.BulkEditBegin();
 				mini.EraseAllTiles();
-				foreach (Cell component5 in Map.GetAllCells())
+				foreach (Cell cell in Map.GetAllCells())
 				{
-					int Row = component5.Row;
-					int Column = component5.Column;
-					switch (component5.Terrain)
+					int Row = cell.Row;
+					int Column = cell.Column;
+					switch (cell.Terrain)
 					{
 						case ObjectType.DownStairway:
 							//出口
@@ -1189,7 +1189,7 @@ namespace Sydavo.Game
 							break;
 						case ObjectType.Obstacle:
 						case TerrainType.None:
-							IEnumerable<Cell> ienumerable = Map.GetAllAdjacentCells(component5, true);
+							IEnumerable<Cell> ienumerable = Map.GetAllAdjacentCells(cell, true);
 							bool bInvalid = false;
 							foreach (Cell hc in ienumerable)
 							{

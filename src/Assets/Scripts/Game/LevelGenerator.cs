@@ -536,10 +536,9 @@ namespace Sydavo.Game
 							}
 							break;
 						case TerrainType.None:
-							IEnumerable<Cell> ienumerable = Map.GetAllAdjacentCells(cell, true);
 							bool bInvalid = false;
 							int c = 0;
-							foreach (Cell hc in ienumerable)
+							foreach (Cell hc in Map.GetAllAdjacentCells(cell, true))
 							{
 								if (hc.Terrain != ObjectType.None)
 								{
@@ -899,10 +898,9 @@ namespace Sydavo.Game
 							}
 							break;
 						case TerrainType.None:
-							IEnumerable<Cell> ienumerable = Map.GetAllAdjacentCells(cell, true);
 							bool bInvalid = false;
 							int c = 0;
-							foreach (Cell hc in ienumerable)
+							foreach (Cell hc in Map.GetAllAdjacentCells(cell, true))
 							{
 								if (hc.Terrain != ObjectType.None)
 								{
@@ -1189,9 +1187,8 @@ namespace Sydavo.Game
 							break;
 						case ObjectType.Obstacle:
 						case TerrainType.None:
-							IEnumerable<Cell> ienumerable = Map.GetAllAdjacentCells(cell, true);
 							bool bInvalid = false;
-							foreach (Cell hc in ienumerable)
+							foreach (Cell hc in Map.GetAllAdjacentCells(cell, true))
 							{
 								if (hc.Terrain != ObjectType.None)
 								{

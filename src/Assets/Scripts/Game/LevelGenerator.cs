@@ -1074,8 +1074,8 @@ namespace Sydavo.Game
 				map.BulkEditEnd();
 				
 				int boss_id = floor % 10000 + 90000;
-				int myplan_column = 5;
-				int myplan_row = 13;
+				int boss_row = 5;
+				int boss_column = 13;
 				BossStruct boss = Parser.GetBoss(boss_id.ToString());
 				UnityEngine.GameObject model = UnityEngine.Resources.Load<UnityEngine.GameObject>("Roles/" + boss.model);
 				if (model == null)
@@ -1085,12 +1085,12 @@ namespace Sydavo.Game
 					model = UnityEngine.Resources.Load<UnityEngine.GameObject>("Roles/哥布林");
 				}
 				UnityEngine.GameObject duplicate = UnityEngine.Object.Instantiate(model);
-				int instanceid = myplan_column * 10000 + myplan_row;
+				int instanceid = boss_row * 10000 + boss_column;
 				duplicate.name = instanceid.ToString();
 				var bt = duplicate.transform;
 				bt.SetParent(transform);
 				bt.localScale = UnityEngine.Vector3.one;
-				UnityEngine.Vector3 p1 = new UnityEngine.Vector3(0.5f + myplan_row, -0.5f - myplan_column, 0);
+				UnityEngine.Vector3 p1 = new UnityEngine.Vector3(0.5f + boss_column, -0.5f - boss_row, 0);
 				bt.localPosition = p1;
 				RoleController rc = duplicate.GetComponent<RoleController>();
 				rc.RoleID = boss_id;
@@ -1099,7 +1099,7 @@ namespace Sydavo.Game
 				{
 					for (int j = -1; j <= 1; j++)
 					{
-						AddMonster(myplan_column + i, myplan_row + j, rc);
+						AddMonster(boss_row + i, boss_column + j, rc);
 					}
 				}
 

@@ -873,7 +873,7 @@ namespace Sydavo.Game
 							break;
 						case ObjectType.Item:
 							//箱子
-							int case_index = 3;
+							int case_index = (int)TBOX.GEM;
 							UnityEngine.GameObject Chest = UnityEngine.Resources.Load<UnityEngine.GameObject>("Maps/箱子"+case_index.ToString());
 							if (Chest != null)
 							{

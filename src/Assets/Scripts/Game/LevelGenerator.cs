@@ -1216,15 +1216,15 @@ namespace Sydavo.Game
 				if (item.Value.GetType() == typeof(Drop))
 				{
 					Drop obj = item.Value.GetComponent<Drop>();
-					UnityEngine.GameObject gatePrefab = UnityEngine.Object.Instantiate(item.Value.gameObject);
-					if (obj != null && gatePrefab != null)
+					UnityEngine.GameObject duplicate_drop = UnityEngine.Object.Instantiate(item.Value.gameObject);
+					if (obj != null && duplicate_drop != null)
 					{
-						var t = gatePrefab.transform;
+						var t = duplicate_drop.transform;
 
 						t.SetParent(tr);
 						t.localScale = UnityEngine.Vector3.one*0.5f;
 						t.localPosition = new UnityEngine.Vector3((0.5f + obj.Y) * MSize, -(0.5f + obj.X) * MSize, 0);
-						Drop obup = gatePrefab.GetComponent<Drop>();
+						Drop obup = duplicate_drop.GetComponent<Drop>();
 						if (obup != null)
 						{
 							obup.InitMini(obj.X, obj.Y);
@@ -1234,15 +1234,15 @@ namespace Sydavo.Game
 				else if (item.Value.GetType() == typeof(TreasureBox))
 				{
 					TreasureBox obj = item.Value.GetComponent<TreasureBox>();
-					UnityEngine.GameObject gatePrefab = UnityEngine.Object.Instantiate(item.Value.gameObject);
-					if (obj != null && gatePrefab != null)
+					UnityEngine.GameObject duplicate_box = UnityEngine.Object.Instantiate(item.Value.gameObject);
+					if (obj != null && duplicate_box != null)
 					{
-						var t = gatePrefab.transform;
+						var t = duplicate_box.transform;
 
 						t.SetParent(tr);
 						t.localScale = UnityEngine.Vector3.one * 0.5f;
 						t.localPosition = new UnityEngine.Vector3((0.5f + obj.Y) * MSize, -(0.5f + obj.X) * MSize, 0);
-						TreasureBox obup = gatePrefab.GetComponent<TreasureBox>();
+						TreasureBox obup = duplicate_box.GetComponent<TreasureBox>();
 						if (obup != null)
 						{
 							obup.InitMini(obj.X, obj.Y);
@@ -1253,11 +1253,11 @@ namespace Sydavo.Game
 				{
 					//sprite 图片的
 					RoleController obj = item.Value.GetComponent<RoleController>();
-					UnityEngine.Object gatePrefab = UnityEngine.Resources.Load("Maps/敌人");
-					if (obj != null && gatePrefab != null)
+					UnityEngine.Object enemy = UnityEngine.Resources.Load("Maps/敌人");
+					if (obj != null && enemy != null)
 					{
-						UnityEngine.GameObject gatePrefab1 = UnityEngine.Object.Instantiate(gatePrefab) as UnityEngine.GameObject;
-						var t = gatePrefab1.transform;
+						UnityEngine.GameObject duplicate_enemy = UnityEngine.Object.Instantiate(enemy) as UnityEngine.GameObject;
+						var t = duplicate_enemy.transform;
 
 						t.SetParent(tr);
 						t.localScale = UnityEngine.Vector3.one*0.5f;
@@ -1267,8 +1267,8 @@ namespace Sydavo.Game
 			}
 			//主角
 			UnityEngine.Object zhujue = UnityEngine.Resources.Load("Maps/主角");
-			UnityEngine.GameObject gatePrefab2 = UnityEngine.Object.Instantiate(zhujue) as UnityEngine.GameObject;
-			var t1 = gatePrefab2.transform;
+			UnityEngine.GameObject duplicate_zhujue = UnityEngine.Object.Instantiate(zhujue) as UnityEngine.GameObject;
+			var t1 = duplicate_zhujue.transform;
 
 			t1.SetParent(tr);
 			t1.localScale = UnityEngine.Vector3.one * 1.2f;

@@ -738,8 +738,7 @@ namespace Sydavo.Game
 								UnityEngine.GameObject model = UnityEngine.Resources.Load<UnityEngine.GameObject>("Roles/" + monster.model);
 								if(model == null)
 								{
-									string error = string.Format("{0}资源模型不存在,暂时用哥布林代替",monster.model);
-									UnityEngine.Debug.LogError(error);
+									UnityEngine.Debug.LogError(string.Format("{0}资源模型不存在,暂时用哥布林代替",monster.model));
 									model = UnityEngine.Resources.Load<UnityEngine.GameObject>("Roles/哥布林");
 								}
 								UnityEngine.GameObject duplicate = UnityEngine.Object.Instantiate(model);
@@ -1080,8 +1079,7 @@ namespace Sydavo.Game
 				UnityEngine.GameObject model = UnityEngine.Resources.Load<UnityEngine.GameObject>("Roles/" + boss.model);
 				if (model == null)
 				{
-					string error = string.Format("{0}资源模型不存在,暂时用哥布林代替", boss.model);
-					UnityEngine.Debug.LogError(error);
+					UnityEngine.Debug.LogError(string.Format("{0}资源模型不存在,暂时用哥布林代替", boss.model));
 					model = UnityEngine.Resources.Load<UnityEngine.GameObject>("Roles/哥布林");
 				}
 				UnityEngine.GameObject duplicate = UnityEngine.Object.Instantiate(model);
@@ -1334,8 +1332,7 @@ namespace Sydavo.Game
 				//用道具购买车票的
 				if (is_transfer)
 				{
-					bool ok = this.CanTeleportPos(tile);
-					if (ok)
+					if (this.CanTeleportPos(tile))
 					{
 						bool bflag = (UnityEngine.Mathf.Abs(tile.column - Pos.column) + UnityEngine.Mathf.Abs(tile.row - Pos.row)) <= 4;
 						if (bflag)

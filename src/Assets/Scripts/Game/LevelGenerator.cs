@@ -366,11 +366,11 @@ namespace Sydavo.Game
 				int buffcount = GameData.Instance().GetBuffLeft();
 				map.BulkEditBegin();
 				map.EraseAllTiles();
-				foreach (Cell component5 in Map.GetAllCells())
+				foreach (Cell cell in Map.GetAllCells())
 				{
-					int Row = component5.Row;
-					int Column = component5.Column;
-					switch (component5.Terrain)
+					int Row = cell.Row;
+					int Column = cell.Column;
+					switch (cell.Terrain)
 					{
 						case ObjectType.Room:
 							if ((Row + Column) % 2 == 0)
@@ -437,7 +437,7 @@ namespace Sydavo.Game
 							break;
 						case ObjectType.Trap:
 							//buff
-							if (!component5.Broken)
+							if (!cell.Broken)
 							{
 								if (buffcount-- > 0)
 								{
@@ -497,7 +497,7 @@ namespace Sydavo.Game
 							break;
 						case ObjectType.Item:
 							//箱子
-							if (!component5.Broken)
+							if (!cell.Broken)
 							{
 								int case_index = 1;
 								double sum_case = 0;
@@ -536,10 +536,9 @@ namespace Sydavo.Game
 							}
 							break;
 						case TerrainType.None:
-							IEnumerable<Cell> ienumerable = Map.GetAllAdjacentCells(component5, true);
 							bool bInvalid = false;
 							int c = 0;
-							foreach (Cell hc in ienumerable)
+							foreach (Cell hc in Map.GetAllAdjacentCells(cell, true))
 							{
 								if (hc.Terrain != ObjectType.None)
 								{
@@ -705,7 +704,7 @@ namespace Sydavo.Game
 							}
 							break;
 						default:
-							if (!component5.Broken)
+							if (!cell.Broken)
 							{
 								int MonsterID = 0;//怪物id
 								int count = ss.monspro.Count / 2;//总共多少种怪
@@ -739,8 +738,7 @@ namespace Sydavo.Game
 								UnityEngine.GameObject model = UnityEngine.Resources.Load<UnityEngine.GameObject>("Roles/" + monster.model);
 								if(model == null)
 								{
-									string error = string.Format("{0}资源模型不存在,暂时用哥布林代替",monster.model);
-									UnityEngine.Debug.LogError(error);
+									UnityEngine.Debug.LogError(string.Format("{0}资源模型不存在,暂时用哥布林代替",monster.model));
 									model = UnityEngine.Resources.Load<UnityEngine.GameObject>("Roles/哥布林");
 								}
 								UnityEngine.GameObject duplicate = UnityEngine.Object.Instantiate(model);
@@ -799,15 +797,15 @@ namespace Sydavo.Game
 				int buffcount = GameData.Instance().GetBuffLeft();
 				map.BulkEditBegin();
 				map.EraseAllTiles();
-				foreach (Cell component5 in Map.GetAllCells())
+				foreach (Cell cell in Map.GetAllCells())
 				{
-					int Row = component5.Row;
-					int Column = component5.Column;
+					int Row = cell.Row;
+					int Column = cell.Column;
                                         Pos.row = 5;
 					Pos.column = 2;
 					GameData.Instance().LastPos = Pos.row * 10000 + Pos.column;
 
-					switch (component5.Terrain)
+					switch (cell.Terrain)
 					{
 						case ObjectType.Room:
 							if ((Row + Column) % 2 == 0)
@@ -874,7 +872,7 @@ namespace Sydavo.Game
 							break;
 						case ObjectType.Item:
 							//箱子
-							int case_index = 3;
+							int case_index = (int)TBOX.GEM;
 							UnityEngine.GameObject Chest = UnityEngine.Resources.Load<UnityEngine.GameObject>("Maps/箱子"+case_index.ToString());
 							if (Chest != null)
 							{
@@ -899,10 +897,9 @@ namespace Sydavo.Game
 							}
 							break;
 						case TerrainType.None:
-							IEnumerable<Cell> ienumerable = Map.GetAllAdjacentCells(component5, true);
 							bool bInvalid = false;
 							int c = 0;
-							foreach (Cell hc in ienumerable)
+							foreach (Cell hc in Map.GetAllAdjacentCells(cell, true))
 							{
 								if (hc.Terrain != ObjectType.None)
 								{
@@ -1076,23 +1073,22 @@ namespace Sydavo.Game
 				map.BulkEditEnd();
 				
 				int boss_id = floor % 10000 + 90000;
-				int myplan_column = 5;
-				int myplan_row = 13;
+				int boss_row = 5;
+				int boss_column = 13;
 				BossStruct boss = Parser.GetBoss(boss_id.ToString());
 				UnityEngine.GameObject model = UnityEngine.Resources.Load<UnityEngine.GameObject>("Roles/" + boss.model);
 				if (model == null)
 				{
-					string error = string.Format("{0}资源模型不存在,暂时用哥布林代替", boss.model);
-					UnityEngine.Debug.LogError(error);
+					UnityEngine.Debug.LogError(string.Format("{0}资源模型不存在,暂时用哥布林代替", boss.model));
 					model = UnityEngine.Resources.Load<UnityEngine.GameObject>("Roles/哥布林");
 				}
 				UnityEngine.GameObject duplicate = UnityEngine.Object.Instantiate(model);
-				int instanceid = myplan_column * 10000 + myplan_row;
+				int instanceid = boss_row * 10000 + boss_column;
 				duplicate.name = instanceid.ToString();
 				var bt = duplicate.transform;
 				bt.SetParent(transform);
 				bt.localScale = UnityEngine.Vector3.one;
-				UnityEngine.Vector3 p1 = new UnityEngine.Vector3(0.5f + myplan_row, -0.5f - myplan_column, 0);
+				UnityEngine.Vector3 p1 = new UnityEngine.Vector3(0.5f + boss_column, -0.5f - boss_row, 0);
 				bt.localPosition = p1;
 				RoleController rc = duplicate.GetComponent<RoleController>();
 				rc.RoleID = boss_id;
@@ -1101,7 +1097,7 @@ namespace Sydavo.Game
 				{
 					for (int j = -1; j <= 1; j++)
 					{
-						AddMonster(myplan_column + i, myplan_row + j, rc);
+						AddMonster(boss_row + i, boss_column + j, rc);
 					}
 				}
 
@@ -1163,11 +1159,11 @@ namespace Sydavo.Game
 			{
 				mini.BulkEditBegin();
 				mini.EraseAllTiles();
-				foreach (Cell component5 in Map.GetAllCells())
+				foreach (Cell cell in Map.GetAllCells())
 				{
-					int Row = component5.Row;
-					int Column = component5.Column;
-					switch (component5.Terrain)
+					int Row = cell.Row;
+					int Column = cell.Column;
+					switch (cell.Terrain)
 					{
 						case ObjectType.DownStairway:
 							//出口
@@ -1189,9 +1185,8 @@ namespace Sydavo.Game
 							break;
 						case ObjectType.Obstacle:
 						case TerrainType.None:
-							IEnumerable<Cell> ienumerable = Map.GetAllAdjacentCells(component5, true);
 							bool bInvalid = false;
-							foreach (Cell hc in ienumerable)
+							foreach (Cell hc in Map.GetAllAdjacentCells(cell, true))
 							{
 								if (hc.Terrain != ObjectType.None)
 								{
@@ -1219,15 +1214,15 @@ namespace Sydavo.Game
 				if (item.Value.GetType() == typeof(Drop))
 				{
 					Drop obj = item.Value.GetComponent<Drop>();
-					UnityEngine.GameObject gatePrefab = UnityEngine.Object.Instantiate(item.Value.gameObject);
-					if (obj != null && gatePrefab != null)
+					UnityEngine.GameObject duplicate_drop = UnityEngine.Object.Instantiate(item.Value.gameObject);
+					if (obj != null && duplicate_drop != null)
 					{
-						var t = gatePrefab.transform;
+						var t = duplicate_drop.transform;
 
 						t.SetParent(tr);
 						t.localScale = UnityEngine.Vector3.one*0.5f;
 						t.localPosition = new UnityEngine.Vector3((0.5f + obj.Y) * MSize, -(0.5f + obj.X) * MSize, 0);
-						Drop obup = gatePrefab.GetComponent<Drop>();
+						Drop obup = duplicate_drop.GetComponent<Drop>();
 						if (obup != null)
 						{
 							obup.InitMini(obj.X, obj.Y);
@@ -1237,15 +1232,15 @@ namespace Sydavo.Game
 				else if (item.Value.GetType() == typeof(TreasureBox))
 				{
 					TreasureBox obj = item.Value.GetComponent<TreasureBox>();
-					UnityEngine.GameObject gatePrefab = UnityEngine.Object.Instantiate(item.Value.gameObject);
-					if (obj != null && gatePrefab != null)
+					UnityEngine.GameObject duplicate_box = UnityEngine.Object.Instantiate(item.Value.gameObject);
+					if (obj != null && duplicate_box != null)
 					{
-						var t = gatePrefab.transform;
+						var t = duplicate_box.transform;
 
 						t.SetParent(tr);
 						t.localScale = UnityEngine.Vector3.one * 0.5f;
 						t.localPosition = new UnityEngine.Vector3((0.5f + obj.Y) * MSize, -(0.5f + obj.X) * MSize, 0);
-						TreasureBox obup = gatePrefab.GetComponent<TreasureBox>();
+						TreasureBox obup = duplicate_box.GetComponent<TreasureBox>();
 						if (obup != null)
 						{
 							obup.InitMini(obj.X, obj.Y);
@@ -1256,11 +1251,11 @@ namespace Sydavo.Game
 				{
 					//sprite 图片的
 					RoleController obj = item.Value.GetComponent<RoleController>();
-					UnityEngine.Object gatePrefab = UnityEngine.Resources.Load("Maps/敌人");
-					if (obj != null && gatePrefab != null)
+					UnityEngine.Object enemy = UnityEngine.Resources.Load("Maps/敌人");
+					if (obj != null && enemy != null)
 					{
-						UnityEngine.GameObject gatePrefab1 = UnityEngine.Object.Instantiate(gatePrefab) as UnityEngine.GameObject;
-						var t = gatePrefab1.transform;
+						UnityEngine.GameObject duplicate_enemy = UnityEngine.Object.Instantiate(enemy) as UnityEngine.GameObject;
+						var t = duplicate_enemy.transform;
 
 						t.SetParent(tr);
 						t.localScale = UnityEngine.Vector3.one*0.5f;
@@ -1270,8 +1265,8 @@ namespace Sydavo.Game
 			}
 			//主角
 			UnityEngine.Object zhujue = UnityEngine.Resources.Load("Maps/主角");
-			UnityEngine.GameObject gatePrefab2 = UnityEngine.Object.Instantiate(zhujue) as UnityEngine.GameObject;
-			var t1 = gatePrefab2.transform;
+			UnityEngine.GameObject duplicate_zhujue = UnityEngine.Object.Instantiate(zhujue) as UnityEngine.GameObject;
+			var t1 = duplicate_zhujue.transform;
 
 			t1.SetParent(tr);
 			t1.localScale = UnityEngine.Vector3.one * 1.2f;
@@ -1337,8 +1332,7 @@ namespace Sydavo.Game
 				//用道具购买车票的
 				if (is_transfer)
 				{
-					bool ok = this.CanTeleportPos(tile);
-					if (ok)
+					if (this.CanTeleportPos(tile))
 					{
 						bool bflag = (UnityEngine.Mathf.Abs(tile.column - Pos.column) + UnityEngine.Mathf.Abs(tile.row - Pos.row)) <= 4;
 						if (bflag)

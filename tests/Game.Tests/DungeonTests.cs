@@ -386,7 +386,7 @@ public class DungeonTests : System.IDisposable
         play.Enter();
         Data.Data.Luck = 25;
         Data.treasurePotion = true;
-        Data.Data.Skills.ActiveSkills.Add((int)SKILL_ID.COIN_REWARDS_UP);
+        Data.Data.Skills.ActiveSkills.Add((int)SKILL_ID.BEST_QUALITY_UP);
         for (int i = 0; i < 10; i++)
         {
             Assert.NotEqual(1, Parser.GetEquipment(OpenChest((int)TBOX.GOLD).ToString()).quality);

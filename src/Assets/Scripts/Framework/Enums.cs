@@ -19,7 +19,7 @@ public enum QUALITY
 //Skill表的key
 public enum SKILL_ID
 {
-    COIN_REWARDS_UP = 10
+    BEST_QUALITY_UP = 10
 }
 
 //Item表的key

@@ -1519,7 +1519,7 @@ public class BattlePanel : UIBehaviour
                             // 提升了10%的极品几率
                             num[(int)QUALITY.HIGH] -= 10;
                         }
-                        int skillID = (int)SKILL_ID.COIN_REWARDS_UP;
+                        int skillID = (int)SKILL_ID.BEST_QUALITY_UP;
                         if (roleData.IsSkillOnRole(skillID))
                         {
                             // 天佑
@@ -1697,7 +1697,7 @@ public class BattlePanel : UIBehaviour
                             // 提升了10%的极品几率
                             num[(int)QUALITY.HIGH] -= 10;
                         }
-                        int skillID = (int)SKILL_ID.COIN_REWARDS_UP;
+                        int skillID = (int)SKILL_ID.BEST_QUALITY_UP;
                         if (roleData.IsSkillOnRole(skillID))
                         {
                             // 天佑

@@ -89,7 +89,7 @@ namespace Sydavo.Role
                             {
                                 arrayQuality[(int)QUALITY.NORMAL] = arrayQuality[(int)QUALITY.NORMAL] - 10;
                             }
-                            if (rd.IsSkillOnRole((int)SKILL_ID.COIN_REWARDS_UP))
+                            if (rd.IsSkillOnRole((int)SKILL_ID.BEST_QUALITY_UP))
                             {
                                 arrayQuality[(int)QUALITY.NORMAL] = arrayQuality[(int)QUALITY.NORMAL] - 15;
                             }
@@ -105,7 +105,7 @@ namespace Sydavo.Role
                             {
                                 arrayQuality[(int)QUALITY.HIGH] = arrayQuality[(int)QUALITY.HIGH] - 10;
                             }
-                            if (rd.IsSkillOnRole((int)SKILL_ID.COIN_REWARDS_UP))
+                            if (rd.IsSkillOnRole((int)SKILL_ID.BEST_QUALITY_UP))
                             {
                                 arrayQuality[(int)QUALITY.HIGH] = arrayQuality[(int)QUALITY.HIGH] - 15;
                             }

@@ -25,8 +25,8 @@ public enum SKILL_ID
 //Item表的key
 public enum ITEMID
 {
-    USE53 = 53,
-    USE54 = 54
+    ESCAPE_SCROLL = 53,
+    TOWN_SCROLL = 54
 }
 
 //主动技能 值为Skill表的key

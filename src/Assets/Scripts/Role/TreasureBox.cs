@@ -174,18 +174,18 @@ namespace Sydavo.Role
                         int rewardJar = 0;
                         int maxProbability = 90;
 
-                        if (!gd.IsItemExist((int)ITEMID.USE54))
+                        if (!gd.IsItemExist((int)ITEMID.TOWN_SCROLL))
                         {
                             if (UnityEngine.Random.Range(0, 100) < maxProbability)
                             {
-                                rewardJar = (int)ITEMID.USE54;
+                                rewardJar = (int)ITEMID.TOWN_SCROLL;
                             }
                         }
-                        if (rewardJar == 0 && !gd.IsItemExist((int)ITEMID.USE53))
+                        if (rewardJar == 0 && !gd.IsItemExist((int)ITEMID.ESCAPE_SCROLL))
                         {
                             if (UnityEngine.Random.Range(0, 100) < maxProbability)
                             {
-                                rewardJar = (int)ITEMID.USE53;
+                                rewardJar = (int)ITEMID.ESCAPE_SCROLL;
                             }
                         }
                         if (rewardJar == 0)

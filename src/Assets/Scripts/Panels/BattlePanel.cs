@@ -1519,8 +1519,7 @@ public class BattlePanel : UIBehaviour
                             // 提升了10%的极品几率
                             num[(int)QUALITY.HIGH] -= 10;
                         }
-                        int skillID = (int)SKILL_ID.BEST_QUALITY_UP;
-                        if (roleData.IsSkillOnRole(skillID))
+                        if (roleData.IsSkillOnRole((int)SKILL_ID.BEST_QUALITY_UP))
                         {
                             // 天佑
                             num[(int)QUALITY.HIGH] -= 15;
@@ -1697,8 +1696,7 @@ public class BattlePanel : UIBehaviour
                             // 提升了10%的极品几率
                             num[(int)QUALITY.HIGH] -= 10;
                         }
-                        int skillID = (int)SKILL_ID.BEST_QUALITY_UP;
-                        if (roleData.IsSkillOnRole(skillID))
+                        if (roleData.IsSkillOnRole((int)SKILL_ID.BEST_QUALITY_UP))
                         {
                             // 天佑
                             num[(int)QUALITY.HIGH] -= 15;
